@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using SysUtils;
+using static Zalvevex.WIF.SysUtils;
 using System.Threading;
 using System.Runtime.InteropServices;
 

@@ -1,0 +1,16 @@
+using System;
+
+namespace Zalvevex.WIF
+{
+    [Serializable]
+    public struct Vector2
+    {
+        public double X;
+        public double Y;
+
+        public int DataHash()
+        {
+            return 1149 ^ X.DataHash() ^ (Y.DataHash() << 1);
+        }
+    }
+}
