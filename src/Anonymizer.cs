@@ -224,6 +224,7 @@ namespace Zalvevex.WIF
           EnsurePatientKeyValueMatching(DictType.Name2Cvcv, patientName, ref cvcv);
           EnsureStudyKeyValueMatching(DictType.StudyUid2CvcvCv, studyUid, ref cvcvCv);
           EnsureSeriesKeyValueMatching(DictType.SeriesUid2CvcvCvCv, seriesUid, ref cvcvCvCv);
+          _isNewState = true;
       }
       else
       {
@@ -251,7 +252,7 @@ namespace Zalvevex.WIF
                       saltedString += ((char)(rand.NextDouble() * (120 - 97) + 97)).ToString();
 
                       if (forcedFirstChar != null)
-                          cvcv = forcedFirstChar[0] + codeOrTest + cvcv[2] + cvcv[3];
+                          cvcv = forcedFirstChar[0] + (codeOrTest == "" ? cvcv[1].ToString() : codeOrTest) + cvcv[2] + cvcv[3];
 
                   } while (_dictName2Cvcv.ContainsValue(cvcv));
               }
@@ -378,6 +379,7 @@ namespace Zalvevex.WIF
           toDel.Add(kvp.Key);
       foreach (string key in toDel)
         _dictName2Cvcv.Remove(key);
+      _isNewState = true;
     }
 
     public void DeleteSeries(string nameToDelete)
@@ -392,6 +394,7 @@ namespace Zalvevex.WIF
       {
         _dictSeriesUid2CvcvCvCv.Remove(key);
       }
+      _isNewState = true;
     }
 
     public string SeriesInfo(string seriesId)
@@ -547,7 +550,7 @@ namespace Zalvevex.WIF
       }
       // Add header
       list_s.Add("seriesIdOrig, seriesIdCvcv, seriesNewGuid, studyIDOrig, studyIDCvcv, studyNewGuid, nameKey, nameCvcv, patientsName, patientDoB, " + 
-        "patientSex, institutionName, referringDoc, seriesDateTime, studyDateTime, seriesId, studyId, folderPath");
+        "patientSex, institutionName, referringDoc, seriesDateTime, studyDateTime, studyId, seriesId, folderPath");
 
       string[] s_array = list_s.ToArray();
       Array.Reverse(s_array);
