@@ -68,10 +68,11 @@ namespace Zalvevex.WIF
                 {
                     for (int j = 0; j < width; j++)
                     {
-                        // Only the first byte of each 3-byte pixel is written. It holds bits 4 to
-                        // 11 of the sample, so 0x0ABC becomes 0xAB. The other two bytes keep
-                        // whatever the reused buffer held, which is zero in a fresh buffer.
+                        // The first byte of each 3-byte pixel holds bits 4 to 11 of the sample
+                        // and the second its bits 0 to 3, so 0x0ABC becomes 0xAB and 0x0C, as
+                        // DeCompressI16 reads them back.
                         _Data[pos + bytesPerPixel * j] = (byte)(dataI16[i * width + j] >> 4);
+                        _Data[pos + bytesPerPixel * j + 1] = (byte)(dataI16[i * width + j] & 0xF);
                     }
                     // This steps by stride, not by width times 3, so the padding at the end of
                     // each row is skipped.

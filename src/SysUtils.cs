@@ -1679,7 +1679,7 @@ namespace Zalvevex.WIF
 
                 _myProcess = Process.GetCurrentProcess();
 
-                _prevSize = _myProcess.WorkingSet64;
+                _prevSize = _myProcess.PagedMemorySize64;
 
                 System.GC.GetTotalMemory(false);
 
