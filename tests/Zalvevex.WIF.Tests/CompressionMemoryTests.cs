@@ -167,7 +167,7 @@ namespace Zalvevex.WIF.Tests
         {
             // Mono reports PagedMemorySize64 as 0, so nothing is added between the two reads.
             var ram = new SysUtils.RAM();
-            Assert.True(Math.Abs(ram.AddedMB()) < 100);
+            Assert.True(Math.Abs(ram.AddedMB()) < 2);
         }
     }
 }
