@@ -139,7 +139,8 @@ namespace Zalvevex.WIF
 
         /// <summary>
         /// Radii are standard deviations in millimetres, converted to voxels per axis through the
-        /// grid spacing. The call does nothing only when all three radii are zero.
+        /// grid spacing. The call does nothing when all three radii are zero, and an axis whose
+        /// radius is zero gets no kernel and is left as it is.
         /// </summary>
         public void SmoothGaussianMm(double radiusMmX, double radiusMmY, double radiusMmZ)
         {
@@ -152,9 +153,9 @@ namespace Zalvevex.WIF
             double radiusVoxY = radiusMmY / (Grid.SpacingMm.Y);
             double radiusVoxZ = radiusMmZ / (Grid.SpacingMm.Z);
 
-            double[] kernelX = SmoothGaussianKernel(radiusVoxX);
-            double[] kernelY = SmoothGaussianKernel(radiusVoxY);
-            double[] kernelZ = SmoothGaussianKernel(radiusVoxZ);
+            double[] kernelX = radiusVoxX > 0 ? SmoothGaussianKernel(radiusVoxX) : null;
+            double[] kernelY = radiusVoxY > 0 ? SmoothGaussianKernel(radiusVoxY) : null;
+            double[] kernelZ = radiusVoxZ > 0 ? SmoothGaussianKernel(radiusVoxZ) : null;
 
             ConvolveSeparable(kernelX, kernelY, kernelZ);
         }

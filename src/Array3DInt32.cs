@@ -92,8 +92,7 @@ namespace Zalvevex.WIF
 
         /// <summary>
         /// Radii are Gaussian standard deviations in millimetres, turned into voxels by dividing by
-        /// the grid spacing. A zero radius on a single axis still builds a kernel and divides by
-        /// zero, so only the case where all three are zero returns early.
+        /// the grid spacing. An axis whose radius is zero gets no kernel and is left as it is.
         /// </summary>
         public void SmoothGaussianMm(double radiusMmX, double radiusMmY, double radiusMmZ)
         {
@@ -106,9 +105,9 @@ namespace Zalvevex.WIF
             double radiusVoxY = radiusMmY / (Grid.SpacingMm.Y);
             double radiusVoxZ = radiusMmZ / (Grid.SpacingMm.Z);
 
-            double[] kernelX = SmoothGaussianKernel(radiusVoxX);
-            double[] kernelY = SmoothGaussianKernel(radiusVoxY);
-            double[] kernelZ = SmoothGaussianKernel(radiusVoxZ);
+            double[] kernelX = radiusVoxX > 0 ? SmoothGaussianKernel(radiusVoxX) : null;
+            double[] kernelY = radiusVoxY > 0 ? SmoothGaussianKernel(radiusVoxY) : null;
+            double[] kernelZ = radiusVoxZ > 0 ? SmoothGaussianKernel(radiusVoxZ) : null;
 
             ConvolveSeparable(kernelX, kernelY, kernelZ);
         }
@@ -251,8 +250,9 @@ namespace Zalvevex.WIF
 
             // The line is padded by KernelR on each side so that the kernel loop needs no bounds
             // checks.
-            System.Int32[] intermediateLine = new System.Int32[p.PixelsPerLine + 2 * p.KernelR];
-            System.Int32[] result = new System.Int32[p.PixelsPerLine + 1];
+            // Sums are kept in 64 bits, since a voxel above 32767 times a Q16 weight overflows an int.
+            System.Int64[] intermediateLine = new System.Int64[p.PixelsPerLine + 2 * p.KernelR];
+            System.Int64[] result = new System.Int64[p.PixelsPerLine + 1];
 
             for (int iim = p.ImIS; iim <= p.ImIE; iim++)
             {
@@ -282,7 +282,7 @@ namespace Zalvevex.WIF
 
                         for (int k = 0; k < p.PixelsPerLine; k++)
                         {
-                            int sum = 0;
+                            long sum = 0;
                             for (int t = 0; t < p.KernelQ16.Length; t++)
                             {
                                 sum += (intermediateLine[k + t] * p.KernelQ16[t]);
@@ -290,7 +290,7 @@ namespace Zalvevex.WIF
                             // Results go to a separate buffer, because writing back into img in
                             // place would feed already filtered pixels into the neighbours still
                             // to be computed.
-                            result[k] = (System.Int32)sum;
+                            result[k] = sum;
                         }
 
                         ij = index;
@@ -298,7 +298,7 @@ namespace Zalvevex.WIF
                         {
                             // Adding 1<<15 before the shift rounds to nearest instead of
                             // truncating.
-                            img[ij] = (System.Int16)((System.Int32)((result[k] + (1 << 15)) >> 16));
+                            img[ij] = (System.Int32)((result[k] + (1 << 15)) >> 16);
                             ij += p.PixelStride;
                         }
                     }
@@ -327,18 +327,18 @@ namespace Zalvevex.WIF
 
                         for (int k = 0; k < p.PixelsPerLine; k++)
                         {
-                            int sum = 0;
+                            long sum = 0;
                             for (int t = 0; t < p.KernelQ16.Length; t++)
                             {
                                 sum += (intermediateLine[k + t] * p.KernelQ16[t]);
                             }
-                            result[k] = (System.Int32)sum;
+                            result[k] = sum;
                         }
 
                         for (int k = 0; k < p.PixelsPerLine; k++)
                         {
 
-                            Values[k][line + iim * DimX] = (System.Int16)((System.Int32)((result[k] + (1 << 15)) >> 16));
+                            Values[k][line + iim * DimX] = (System.Int32)((result[k] + (1 << 15)) >> 16);
                         }
                     }
                 }

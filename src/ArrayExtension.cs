@@ -83,14 +83,13 @@ namespace Zalvevex.WIF
 			int value = 0;
 			for (int index = 0; index < me.Length; ++index)
 			{
+				// The shift runs before each bit is added, so index 0 is the most significant bit.
+				// Example: bits {1,1,0} give 0b110 = 6. More than 31 bits overflow the int.
+				value <<= 1;
 				if (me.Get(index))
 				{
 					++value;
 				}
-				// The shift runs after every bit, including the last, so the result is twice the
-				// bit pattern read with index 0 as the most significant bit. Example: bits {1,0,1}
-				// give 0b1010 = 10. More than 31 bits overflow the int.
-				value <<= 1;
 			}
 
 			return value;
@@ -494,12 +493,17 @@ namespace Zalvevex.WIF
 			short max = short.MinValue;
 
 			// Elements are taken in pairs so each pair costs three comparisons instead of four.
-			// The excluded value is only tested on the first element of a pair; when it matches,
-			// its partner is skipped too.
+			// When either element of a pair is the excluded value, only its partner is counted.
 			for (int i = 0; i <= numbers.Length - 1 - 1; i += 2)
 			{
-				if (excluded.HasValue && numbers[i].CompareTo(excluded.Value) == 0)
+				if (excluded.HasValue && (numbers[i] == excluded.Value || numbers[i + 1] == excluded.Value))
 				{
+					short kept = (numbers[i] == excluded.Value) ? numbers[i + 1] : numbers[i];
+					if (kept != excluded.Value)
+					{
+						max = Math.Max(max, kept);
+						min = Math.Min(min, kept);
+					}
 					continue;
 				}
 				
@@ -528,7 +532,7 @@ namespace Zalvevex.WIF
 			}
 
 			// Compare the last item only for odd # of elements
-			if ((numbers.Length & 1) != 0) // If array has odd length
+			if ((numbers.Length & 1) != 0 && !(excluded.HasValue && numbers[numbers.Length - 1] == excluded.Value)) // If array has odd length
 			{
 				if (max < numbers[numbers.Length - 1])
 				{
@@ -1578,7 +1582,7 @@ namespace Zalvevex.WIF
 			}
 
 			// 4. Return compacted new max i
-			return Math.Min(newI - 1, vals.Length - 1); // newMaxI = newI -1, so (newMaxI + 1) = newI
+			return newI; // newMaxI = newI -1, so (newMaxI + 1) = newI
 		}
 
 		// ---------------------------------
