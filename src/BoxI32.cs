@@ -199,12 +199,11 @@ namespace Zalvevex.WIF
     public void Erode(int radius)
     {
       // When the axis is thinner than the erosion, it collapses onto the center rather than
-      // inverting. The center is read again after each write, and since min changes first, both
-      // corners end up at the same value either way.
+      // inverting. The center is read once, before either corner moves, so both corners end on
+      // the same cell.
       if (Dims.X < 2 * radius)
       {
-        _cornerMin.X = GetCenter().X;
-        _cornerMax.X = GetCenter().X;
+        _cornerMin.X = _cornerMax.X = GetCenter().X;
       }
       else
       {
@@ -213,8 +212,7 @@ namespace Zalvevex.WIF
       }
       if (Dims.Y < 2 * radius)
       {
-        _cornerMin.Y = GetCenter().Y;
-        _cornerMax.Y = GetCenter().Y;
+        _cornerMin.Y = _cornerMax.Y = GetCenter().Y;
       }
       else
       {
@@ -223,8 +221,7 @@ namespace Zalvevex.WIF
       }
       if (Dims.Z < 2 * radius)
       {
-        _cornerMin.Z = GetCenter().Z;
-        _cornerMax.Z = GetCenter().Z;
+        _cornerMin.Z = _cornerMax.Z = GetCenter().Z;
         return;
       }
       _cornerMin.Z = _cornerMin.Z + radius;
@@ -238,8 +235,7 @@ namespace Zalvevex.WIF
       {
         if (Dims.X < 2 * radius)
         {
-          _cornerMin.X = GetCenter().X;
-          _cornerMax.X = GetCenter().X;
+          _cornerMin.X = _cornerMax.X = GetCenter().X;
           return;
         }
         _cornerMin.X = _cornerMin.X + radius;
@@ -249,8 +245,7 @@ namespace Zalvevex.WIF
       {
         if (Dims.Y < 2 * radius)
         {
-          _cornerMin.Y = GetCenter().Y;
-          _cornerMax.Y = GetCenter().Y;
+          _cornerMin.Y = _cornerMax.Y = GetCenter().Y;
           return;
         }
         _cornerMin.Y = _cornerMin.Y + radius;
@@ -260,8 +255,7 @@ namespace Zalvevex.WIF
       {
         if (Dims.Z < 2 * radius)
         {
-          _cornerMin.Z = GetCenter().Z;
-          _cornerMax.Z = GetCenter().Z;
+          _cornerMin.Z = _cornerMax.Z = GetCenter().Z;
           return;
         }
         _cornerMin.Z = _cornerMin.Z + radius;
