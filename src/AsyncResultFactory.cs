@@ -204,9 +204,11 @@ namespace Zalvevex.WIF
         public void Persist(TResult result, string signature)
         {
             // GetRecord is called before the Folder check, so records are loaded even when nothing
-            // is persisted. If no record matches, null is passed on to Save.
+            // is persisted. If no record matches, a new one is made as GetBootstrappedResult does.
             var record = GetRecord(signature);
             if (string.IsNullOrEmpty(Folder)) return;
+            if (record == null)
+                Records.Add(record = new Record(signature));
             Save(record, VersionedFolder, Suffix, result);
         }
         public virtual bool IsPersisted(string signature)

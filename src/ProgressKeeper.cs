@@ -117,8 +117,8 @@ namespace Zalvevex.WIF
             set
             {
                 _isAbortDesired = value;
-                // Only a source that already exists is cancelled; one created later by the getter
-                // starts uncancelled.
+                // A source that already exists is cancelled here; one created later by the getter
+                // starts cancelled.
                 if (_isAbortDesired && _cancellationTokenSource != null)
                     _cancellationTokenSource.Cancel();
                 OnPropertyChanged("IsAbortDesired");
@@ -128,6 +128,8 @@ namespace Zalvevex.WIF
         {
             get
             {
+                if (_cancellationTokenSource == null && _isAbortDesired)
+                    (_cancellationTokenSource = new CancellationTokenSource()).Cancel();
                 return _cancellationTokenSource ??
                     (_cancellationTokenSource = new CancellationTokenSource());
             }

@@ -1632,7 +1632,12 @@ namespace Zalvevex.WIF
                 double ret = 0;
 
                 int i = str.IndexOf('s');
-                if (str.Contains("m"))
+                if (str.Contains("ms"))
+                {
+                    double.TryParse(str.Substring(0, str.IndexOf("ms")), out ret);
+                    ret /= 1000;
+                }
+                else if (str.Contains("m"))
                 {
                     int k = str.IndexOf('m');
                     double minutes, seconds;

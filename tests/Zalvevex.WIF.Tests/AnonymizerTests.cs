@@ -6,7 +6,6 @@ using Zalvevex.WIF;
 
 namespace Zalvevex.WIF.Tests
 {
-    [Collection("Anonymizer")]
     public class AnonymizerTests
     {
         /// <summary>
