@@ -272,7 +272,7 @@ namespace Zalvevex.WIF
             foreach (string s in subPaths)
             {
                 if (s.Contains("Lesions"))
-                    SearchForDirectory(s, dirName, foundPaths);
+                    SearchForDirectory(s, dirName, foundPaths, stopSearchingIfFoundOne);
             }
         }
 
@@ -1348,10 +1348,19 @@ namespace Zalvevex.WIF
                 }
                 return false;
             }
-            FileSystem.FileOpen(handle, FilePath,
-                OpenMode.Binary, OpenAccess.Read,
-                OpenShare.Default, -1);
-            if (Information.Err().Number != 0)
+            // Called from C#, FileOpen throws instead of setting Err, so a failed open is caught.
+            bool opened = true;
+            try
+            {
+                FileSystem.FileOpen(handle, FilePath,
+                    OpenMode.Binary, OpenAccess.Read,
+                    OpenShare.Default, -1);
+            }
+            catch (Exception)
+            {
+                opened = false;
+            }
+            if (!opened)
             {
                 if (SilentUI == null)
                 {
@@ -1368,10 +1377,19 @@ namespace Zalvevex.WIF
         {
             int handle;
             handle = FileSystem.FreeFile();
-            FileSystem.FileOpen(handle, FilePath,
-                OpenMode.Binary, OpenAccess.Write,
-                OpenShare.Default, -1);
-            if (Information.Err().Number != 0)
+            // Called from C#, FileOpen throws instead of setting Err, so a failed open is caught.
+            bool opened = true;
+            try
+            {
+                FileSystem.FileOpen(handle, FilePath,
+                    OpenMode.Binary, OpenAccess.Write,
+                    OpenShare.Default, -1);
+            }
+            catch (Exception)
+            {
+                opened = false;
+            }
+            if (!opened)
             {
                 if (SilentUI == null)
                 {
