@@ -99,11 +99,6 @@ namespace Zalvevex.WIF
             return X.ToString(format, CultureInfo.InvariantCulture) + ", " + Y.ToString(format, CultureInfo.InvariantCulture) + ", " + Z.ToString(format, CultureInfo.InvariantCulture);
         }
 
-        public override string ToString()
-        {
-            return "(" + ToStr(3) + ")";
-        }
-
         /// <summary>
         /// Drops Z.
         /// </summary>
