@@ -8,7 +8,6 @@ namespace Zalvevex.WIF
         /// <summary>
         /// A closed interval from Min to Max.
         /// </summary>
-        [Serializable]
         public class Range
         {
             public double Min;

@@ -97,10 +97,9 @@ namespace Zalvevex.WIF
 
         public bool IsUnity(double tolerance)
         {
-            var unity = new SpaceMapperSimilarity();
             bool isUnity = Math.Abs(Scale - 1) <= tolerance && Translation.LengthSquared() <= tolerance * tolerance;
             for (int i = 0; i < 9; i++)
-                isUnity &= Math.Abs(Rotation[i] - unity.Rotation[i]) <= tolerance;
+                isUnity &= Math.Abs(Rotation[i] - (i % 4 == 0 ? 1 : 0)) <= tolerance;
             return isUnity;
         }
 

@@ -6,11 +6,10 @@ namespace Zalvevex.WIF
     public struct Vector2
     {
         public double X;
-        public double Y;
 
         public int DataHash()
         {
-            return 1149 ^ X.DataHash() ^ (Y.DataHash() << 1);
+            return 1149 ^ X.DataHash();
         }
     }
 }
