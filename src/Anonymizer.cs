@@ -417,7 +417,7 @@ namespace Zalvevex.WIF
 
       uint baseLen = consoLen * vowelLen * consoLen * vowelLen;
 
-      uint index = (uint) Math.Abs(s.DataHash() % baseLen);
+      uint index = BitConverter.ToUInt32(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)), 0) % baseLen;
       return Number2Cvcv(index);
     }
 

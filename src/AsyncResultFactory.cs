@@ -258,9 +258,9 @@ namespace Zalvevex.WIF
                 try
                 {
                     var deserializer = new BinaryFormatter();
-                    var stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    var result = (TResult)deserializer.Deserialize(stream);
-                    stream.Close();
+                    TResult result;
+                    using (var stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        result = (TResult)deserializer.Deserialize(stream);
                     return new ImmediateResult().Init(result);
                 }
                 catch (Exception e)

@@ -217,10 +217,13 @@ namespace Zalvevex.WIF
             EventInfo[] FIE = clsType.GetEvents();
             if (FIE.Length > 0)
             {
-                // make a hashtable of the events
+                // make a hashtable of the events, under the field names of VB ("<event>Event") and C# ("<event>")
                 Hashtable HashEvent = new Hashtable();
                 foreach (EventInfo theEvent in FIE)
-                    HashEvent.Add(theEvent.Name + "Event", null);
+                {
+                    HashEvent[theEvent.Name + "Event"] = null;
+                    HashEvent[theEvent.Name] = null;
+                }
                 // create a list of fields excluding the events
                 foreach (FieldInfo F in FI)
                     if (!F.IsNotSerialized && !HashEvent.ContainsKey(F.Name))
@@ -311,6 +314,7 @@ namespace Zalvevex.WIF
                 }
                 if (outUnassignedDeserializedFields.ContainsKey("_SerializationVersion"))
                     outUnassignedDeserializedFields.Remove("_SerializationVersion");
+                outUnassignedDeserializedFields.Remove("GuidHex");
             }
 
             try { outSerializedVersion = (int)info.GetValue("_SerializationVersion", typeof(int)); }

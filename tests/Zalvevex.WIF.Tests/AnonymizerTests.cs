@@ -55,6 +55,16 @@ namespace Zalvevex.WIF.Tests
             Assert.NotSame(ano, reloaded);
             Assert.Equal(ano.ToString(), reloaded.ToString());
             Assert.Equal(c, Run(reloaded, "Jane Roe", "1.2.4", "1.2.4.1", "p"));
+
+            // Many similar names spread over the code space: each gets its own code and keeps it.
+            var subjects = new System.Collections.Generic.HashSet<string>();
+            for (int i = 1; i <= 300; i++)
+                subjects.Add(Run(reloaded, "Subject^" + i.ToString("000"), "5." + i, "5." + i + ".1")[0]);
+            Assert.Equal(300, subjects.Count);
+            string code7 = Run(reloaded, "Subject^007", "5.7", "5.7.1")[0];
+            Assert.Contains(code7, subjects);
+            reloaded.DictionariesSerialize();
+            Assert.Equal(code7, Run(Reload(), "Subject^007", "5.7", "5.7.1")[0]);
         }
 
         [Fact]

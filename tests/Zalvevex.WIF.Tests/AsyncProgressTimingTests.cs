@@ -84,6 +84,15 @@ namespace Zalvevex.WIF.Tests
             Assert.True(later.IsPersisted("three"));
             Assert.Equal(new[] { 3, 9 }, later.GetResult(3, "three", null).SyncResult);
             Assert.Equal(builds, SquareFactory.Builds);
+
+            // A damaged result file is rebuilt, rewritten and restored by the next instance.
+            File.WriteAllText(Path.Combine(folder, "1", "three"), "garbage");
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Equal(new[] { 3, 9 }, new SquareFactory(folder).GetResult(3, "three", null).SyncResult);
+            Assert.True(watch.Elapsed.TotalSeconds < 5);
+            Thread.Sleep(100);
+            Assert.Equal(new[] { 3, 9 }, new SquareFactory(folder).GetResult(3, "three", null).SyncResult);
+            Assert.Equal(builds + 1, SquareFactory.Builds);
         }
 
         [Fact]

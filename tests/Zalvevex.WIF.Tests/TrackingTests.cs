@@ -17,12 +17,15 @@ namespace Zalvevex.WIF.Tests
         public double Weight;
         [NonSerialized]
         public int Version;
+        [NonSerialized]
+        public Dictionary<string, object> Unrestored = new Dictionary<string, object>(), Unassigned = new Dictionary<string, object>();
+        public event EventHandler Changed;
 
         public Patient() { }
 
         protected Patient(SerializationInfo info, StreamingContext context)
         {
-            Serialization.DeserializeObjectFields(this, info, context, out Version, null, null);
+            Serialization.DeserializeObjectFields(this, info, context, out Version, Unrestored, Unassigned);
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -267,6 +270,15 @@ namespace Zalvevex.WIF.Tests
             Assert.Equal("Cy", target.Name);
             Assert.Equal(8.0, unrestored["Weight"]);
             Assert.Equal(new[] { "Extra" }, unassigned.Keys);
+
+            // A listener that cannot be serialized stays out, and a same-version round trip leaves nothing over.
+            var withEvent = new Patient { Name = "Di" };
+            withEvent.Changed += (o, e) => target.Weight++;
+            var back = (Patient)Serialization.DeserializeFromByteArray(Serialization.SerializeToByteArray(withEvent));
+            Assert.Equal("Di", back.Name);
+            Assert.Empty(back.Unrestored);
+            Assert.Empty(back.Unassigned);
+            Assert.DoesNotContain("Changed", WifShared.AllFieldsString(withEvent));
 
             var copy = new Patient();
             Serialization.CopySerializeableFields(target, copy);
