@@ -194,9 +194,7 @@ namespace Zalvevex.WIF
                             }
                         }
                     }
-                    // The slice array is replaced with a new one. This breaks any pins taken by
-                    // Lock and any slice references held from ValuesGet.
-                    Values[k] = blur;
+                    Array.Copy(blur, Values[k], blur.Length);
                 });
             }
 
@@ -235,7 +233,7 @@ namespace Zalvevex.WIF
                             }
                         }
                     }
-                    Values[k] = blur;
+                    Array.Copy(blur, Values[k], blur.Length);
                 });
             }
             if (radiusMmZ > 0)

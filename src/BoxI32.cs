@@ -495,24 +495,24 @@ namespace Zalvevex.WIF
     {
       // Axes with a span under 16 are first widened symmetrically. The goal is that rounding to
       // the nearest grid line still covers at least one block. For example, a span of 4 grows by 6
-      // on each side.
+      // on each side; an odd span grows by one more at the top, so the span reaches 16.
       Vector3_I32 x = _cornerMax - _cornerMin;
       if (x.MinComponent() < 16)
       {
         if (x.X < 16)
         {
           _cornerMin.X = _cornerMin.X - (16 - x.X) / 2;
-          _cornerMax.X = _cornerMax.X + (16 - x.X) / 2;
+          _cornerMax.X = _cornerMax.X + (17 - x.X) / 2;
         }
         if (x.Y < 16)
         {
           _cornerMin.Y = _cornerMin.Y - (16 - x.Y) / 2;
-          _cornerMax.Y = _cornerMax.Y + (16 - x.Y) / 2;
+          _cornerMax.Y = _cornerMax.Y + (17 - x.Y) / 2;
         }
         if (x.Z < 16)
         {
           _cornerMin.Z = _cornerMin.Z - (16 - x.Z) / 2;
-          _cornerMax.Z = _cornerMax.Z + (16 - x.Z) / 2;
+          _cornerMax.Z = _cornerMax.Z + (17 - x.Z) / 2;
         }
       }
       // Adding 8 before the mask rounds min to the nearest multiple of 16. For example, 7 becomes
@@ -532,7 +532,7 @@ namespace Zalvevex.WIF
       if (depth < 16 && depth < 16)
       {
         _cornerMin.Z = _cornerMin.Z - (16 - depth) / 2;
-        _cornerMax.Z = _cornerMax.Z + (16 - depth) / 2;
+        _cornerMax.Z = _cornerMax.Z + (17 - depth) / 2;
       }
       _cornerMin.Z = _cornerMin.Z + 8 & -16;
       _cornerMax.Z = _cornerMax.Z - 8 | 15;

@@ -70,9 +70,10 @@ namespace Zalvevex.WIF
                     {
                         // The first byte of each 3-byte pixel holds bits 4 to 11 of the sample
                         // and the second its bits 0 to 3, so 0x0ABC becomes 0xAB and 0x0C, as
-                        // DeCompressI16 reads them back.
+                        // DeCompressI16 reads them back. The third is 0.
                         _Data[pos + bytesPerPixel * j] = (byte)(dataI16[i * width + j] >> 4);
                         _Data[pos + bytesPerPixel * j + 1] = (byte)(dataI16[i * width + j] & 0xF);
+                        _Data[pos + bytesPerPixel * j + 2] = 0;
                     }
                     // This steps by stride, not by width times 3, so the padding at the end of
                     // each row is skipped.

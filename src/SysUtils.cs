@@ -1206,7 +1206,7 @@ namespace Zalvevex.WIF
         /// <param name="TargetBytes"></param>
         public static void ArrayCopy(char[] SourceChars, byte[] TargetBytes)
         {
-            if (TargetBytes.Length < SourceChars.Length)
+            if (TargetBytes.Length < SourceChars.Length * sizeof(char))
             {
                 System.Diagnostics.Debugger.Break();
                 return;
@@ -1218,7 +1218,7 @@ namespace Zalvevex.WIF
             GCHandle TargetPinnedArray = GCHandle.Alloc(TargetBytes, GCHandleType.Pinned);
             IntPtr TargetPtr = Marshal.UnsafeAddrOfPinnedArrayElement(TargetBytes, 0);
             
-            SysUtils.MemCopy(TargetPtr, SrcPtr, SourceChars.Length);
+            SysUtils.MemCopy(TargetPtr, SrcPtr, SourceChars.Length * sizeof(char));
 
             SrcPinnedArray.Free();
             TargetPinnedArray.Free();

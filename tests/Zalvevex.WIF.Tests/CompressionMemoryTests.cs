@@ -73,6 +73,11 @@ namespace Zalvevex.WIF.Tests
                 Assert.Equal(0xC, s & 0xF);
                 Within(0x10, 0x0ABC, s);
             }
+            // The same image encodes the same after another image has used the shared buffer.
+            short[] varied = Enumerable.Range(0, 64).Select(i => (short)(i * 61)).ToArray();
+            byte[] before = c.Compress(varied, 8, 8, 90);
+            c.Compress(Enumerable.Repeat((byte)200, 64).ToArray(), 8, 8, 90);
+            Assert.Equal(before, c.Compress(varied, 8, 8, 90));
         }
 
         [Fact]
@@ -116,9 +121,12 @@ namespace Zalvevex.WIF.Tests
             var shorts = new short[2];
             SysUtils.ArrayCopy(new byte[] { 9, 0x34, 0x12, 0xFF, 0xFF }, 1, shorts, 0, 2);
             Assert.Equal(new short[] { 0x1234, -1 }, shorts);
-            var ascii = new byte[4];
-            SysUtils.ArrayCopy("ab".ToCharArray(), ascii);
-            Assert.Equal((byte)'a', ascii[0]);
+            var utf16 = new byte[8];
+            SysUtils.ArrayCopy("abcd".ToCharArray(), utf16);
+            Assert.Equal("61-00-62-00-63-00-64-00", BitConverter.ToString(utf16));
+            var tooSmall = new byte[4];
+            SysUtils.ArrayCopy("abcd".ToCharArray(), tooSmall);
+            Assert.Equal(new byte[4], tooSmall);
 
             Assert.Equal(1 ^ 6, SysUtils.ArrayHashCode(new[] { 1, 6 }));
             Assert.Equal(SysUtils.ArrayHashCode(new short[] { 3, 4 }), SysUtils.ArrayHashCode(new short[] { 4, 3 }));

@@ -20,6 +20,18 @@ namespace Zalvevex.WIF.Tests
             Assert.True(box.IsInside(new Vector3(2, 2, 2)));
             Assert.Equal(new Vector3(3, 6, 3), box.ToBox().CornerB);
             Assert.Equal(new Vector3_I32(3, 1, 3), box.Clamp(new Vector3_I32(9, -4, 3)));
+            // Snapping to the grid covers a whole 16-block on every axis, odd spans included.
+            var z = new BoxI32(new Vector3_I32(0, 0, 30), new Vector3_I32(40, 40, 33));
+            z.RoundZToSnapToGrid();
+            Assert.Equal(new[] { 32, 47 }, new[] { z.CornerMin.Z, z.CornerMax.Z });
+            foreach (int span in new[] { 3, 4, 5, 15 })
+                for (int at = 0; at < 16; at++)
+                {
+                    var snap = new BoxI32(new Vector3_I32(at, at + 5, at + 9), new Vector3_I32(at + span, at + 5 + span, at + 9 + span));
+                    snap.RoundToSnapToGrid();
+                    for (int axis = 0; axis < 3; axis++)
+                        Assert.Equal(new[] { 0, 15, 15 }, new[] { snap.CornerMin[axis] % 16, snap.CornerMax[axis] % 16, (snap.CornerMax - snap.CornerMin)[axis] % 16 });
+                }
             var v = new Vector3_I16(3, 4, 0);
             Assert.Equal(5, v.Length);
             Assert.Equal(new Vector3_I16(-5, 10, -5), new Vector3_I16(-1, 2, 5).Cross(new Vector3_I16(2, 1, 0)));

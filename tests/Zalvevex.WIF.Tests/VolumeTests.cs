@@ -42,6 +42,19 @@ namespace Zalvevex.WIF.Tests
             Assert.NotEqual(IntPtr.Zero, s.Lock());
             s.Free();
             Assert.Equal(IntPtr.Zero, new Array3DFloat(1, 1, 0).Lock());
+
+            // Smoothing writes into the pinned slices, so the locked table reads the smoothed values.
+            var b = new Array3DFloat(8, 6, 5);
+            b.Values[2][3 * 8 + 4] = 1000;
+            IntPtr pins = b.Lock();
+            b.SmoothGaussianMm(1, 1, 0);
+            for (int k = 0; k < 5; k++)
+            {
+                var slice = new float[48];
+                Marshal.Copy(Marshal.ReadIntPtr(pins, k * IntPtr.Size), slice, 0, 48);
+                Assert.Equal(b.Values[k], slice);
+            }
+            b.Free();
         }
 
         [Fact]
