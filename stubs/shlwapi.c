@@ -1,11 +1,18 @@
 /* Stand-in for Windows shlwapi StrCmpLogicalW, for Mono on Linux: natural order, where runs of
    digits compare by their numeric value and letters compare without regard to case. The
    strings arrive as UTF-16. */
+#define _GNU_SOURCE
+#include <locale.h>
 #include <stdint.h>
+#include <wctype.h>
 
 static int is_digit(uint16_t c) { return c >= '0' && c <= '9'; }
 
-static uint16_t lower(uint16_t c) { return (c >= 'A' && c <= 'Z') ? c + ('a' - 'A') : c; }
+/* The default C locale folds ASCII only; C.UTF-8 folds every letter. */
+static locale_t utf8;
+__attribute__((constructor)) static void make_locale(void) { utf8 = newlocale(LC_CTYPE_MASK, "C.UTF-8", (locale_t)0); }
+
+static uint16_t lower(uint16_t c) { return (uint16_t)towlower_l(c, utf8); }
 
 int StrCmpLogicalW(const uint16_t *a, const uint16_t *b)
 {

@@ -1,7 +1,9 @@
 /* Stand-in for the vxl_wrapper libraries (vxl_wrapper_Win32_Release.dll, vxl_wrapper_x64_Release.dll
    and vxl_wrapper.dll), for Mono on Linux. The work is handed on to LAPACK through LAPACKE. All
-   matrices are row-major; eigenvector i is returned as row i. */
+   matrices are row-major; eigenvector i is returned as row i. Inverses and solves go through the
+   SVD-based least squares, so a singular matrix gets its pseudo-inverse. */
 #include <complex.h>
+#include <float.h>
 #include <stdlib.h>
 #include <string.h>
 #include <lapacke.h>
@@ -13,30 +15,39 @@ static double *copy_of(const double *m, int count)
     return c;
 }
 
-/* Overwrites matrix with its inverse. */
-static void matrix_invert(int n, double *matrix)
+/* Singular values below this share of the largest count as zero, as in a least-squares solver. */
+static double rcond(int nRows, int nCols) { return (nRows > nCols ? nRows : nCols) * DBL_EPSILON; }
+
+/* Overwrites the nRows x nRhs b (it holds max(nRows, nCols) rows) with the minimum-norm
+   least-squares solution of a*x = b, through the SVD, so a singular or rank-deficient a has an
+   answer too. a is overwritten. */
+static void least_squares(int nRows, int nCols, int nRhs, double *a, double *b)
 {
-    lapack_int *pivots = malloc(sizeof(lapack_int) * (size_t)n);
-    if (LAPACKE_dgetrf(LAPACK_ROW_MAJOR, n, n, matrix, n, pivots) == 0)
-        LAPACKE_dgetri(LAPACK_ROW_MAJOR, n, matrix, n, pivots);
-    free(pivots);
+    double *s = malloc(sizeof(double) * (size_t)(nRows < nCols ? nRows : nCols));
+    lapack_int rank;
+    LAPACKE_dgelss(LAPACK_ROW_MAJOR, nRows, nCols, nRhs, a, nCols, b, nRhs, s, rcond(nRows, nCols), &rank);
+    free(s);
 }
 
-/* x = solution of a*x = b; a is nRows x nCols, b has nRows and x nCols elements. A system with
-   more rows than columns is solved in the least-squares sense. */
+/* Overwrites matrix with its inverse, or with its pseudo-inverse when it is singular. */
+static void matrix_invert(int n, double *matrix)
+{
+    double *a = copy_of(matrix, n * n);
+    for (int i = 0; i < n * n; i++)
+        matrix[i] = i % (n + 1) == 0;
+    least_squares(n, n, n, a, matrix);
+    free(a);
+}
+
+/* x = solution of a*x = b; a is nRows x nCols, b has nRows and x nCols elements. The solution
+   is the minimum-norm least-squares one, for square, tall and wide systems alike. */
 static void solve_linear_system(int nRows, int nCols, const double *a, const double *b, double *x)
 {
     int nB = nRows > nCols ? nRows : nCols;
     double *ac = copy_of(a, nRows * nCols);
     double *bc = calloc((size_t)nB, sizeof(double));
     memcpy(bc, b, sizeof(double) * (size_t)nRows);
-    if (nRows == nCols) {
-        lapack_int *pivots = malloc(sizeof(lapack_int) * (size_t)nRows);
-        LAPACKE_dgesv(LAPACK_ROW_MAJOR, nRows, 1, ac, nCols, pivots, bc, 1);
-        free(pivots);
-    } else {
-        LAPACKE_dgels(LAPACK_ROW_MAJOR, 'N', nRows, nCols, 1, ac, nCols, bc, 1);
-    }
+    least_squares(nRows, nCols, 1, ac, bc);
     memcpy(x, bc, sizeof(double) * (size_t)nCols);
     free(ac);
     free(bc);
@@ -91,19 +102,24 @@ void vxlw_symmetric_eigensystem_x64(int n, double *m, double *v, double *e) { sy
 void vxlw_real_eigensystem_x86(int n, double *m, double *vr, double *vi, double *er, double *ei) { real_eigensystem(n, m, vr, vi, er, ei); }
 void vxlw_real_eigensystem_x64(int n, double *m, double *vr, double *vi, double *er, double *ei) { real_eigensystem(n, m, vr, vi, er, ei); }
 
-/* Overwrites re and im with the real and imaginary parts of the inverse. */
+/* Overwrites re and im with the real and imaginary parts of the inverse, or of the
+   pseudo-inverse when the matrix is singular. */
 void vxlw_matrix_invert_complex(int n, double *re, double *im)
 {
-    lapack_complex_double *m = malloc(sizeof(lapack_complex_double) * (size_t)(n * n));
-    lapack_int *pivots = malloc(sizeof(lapack_int) * (size_t)n);
-    for (int i = 0; i < n * n; i++)
-        m[i] = re[i] + im[i] * I;
-    if (LAPACKE_zgetrf(LAPACK_ROW_MAJOR, n, n, m, n, pivots) == 0)
-        LAPACKE_zgetri(LAPACK_ROW_MAJOR, n, m, n, pivots);
+    lapack_complex_double *a = malloc(sizeof(lapack_complex_double) * (size_t)(n * n));
+    lapack_complex_double *x = malloc(sizeof(lapack_complex_double) * (size_t)(n * n));
+    double *s = malloc(sizeof(double) * (size_t)n);
+    lapack_int rank;
     for (int i = 0; i < n * n; i++) {
-        re[i] = creal(m[i]);
-        im[i] = cimag(m[i]);
+        a[i] = re[i] + im[i] * I;
+        x[i] = i % (n + 1) == 0;
     }
-    free(pivots);
-    free(m);
+    LAPACKE_zgelss(LAPACK_ROW_MAJOR, n, n, n, a, n, x, n, s, rcond(n, n), &rank);
+    for (int i = 0; i < n * n; i++) {
+        re[i] = creal(x[i]);
+        im[i] = cimag(x[i]);
+    }
+    free(s);
+    free(x);
+    free(a);
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using log4net.Appender;
 using log4net.Config;
 using Xunit;
@@ -16,6 +17,15 @@ namespace Zalvevex.WIF.Tests
                 for (int j = 0; j < m.NCols; j++)
                     Near(i == j ? 1 : 0, m.ValueGet(i, j));
         }
+
+        static void NearAll(double[] expected, double[] actual)
+        {
+            Assert.Equal(expected.Length, actual.Length);
+            for (int i = 0; i < expected.Length; i++)
+                Near(expected[i], actual[i]);
+        }
+
+        static double[] Parts(MatrixComplex m) { return Array.ConvertAll(m.Values, c => c.Re).Concat(Array.ConvertAll(m.Values, c => c.Im)).ToArray(); }
 
         static Matrix A() { return new Matrix(3, 3, new double[] { 2, 1, 0, 1, 3, 1, 0, 1, 4 }); }
 
@@ -51,6 +61,20 @@ namespace Zalvevex.WIF.Tests
             var copy = r.Clone();
             r.InvertMe();
             NearIdentity(r * copy);
+
+            // A singular matrix gets its pseudo-inverse, and its solve the least-squares answer.
+            var singular = new Matrix(3, 3, new double[] { 1, 2, 3, 2, 4, 6, 1, 0, 1 });
+            var x = singular.Inverse();
+            NearAll(singular.Values, (singular * x * singular).Values);
+            NearAll(x.Values, (x * singular * x).Values);
+            var b = new Matrix(3, 1, new double[] { 6, 12, 2 });
+            NearAll(b.Values, (singular * singular.SolveLinearSystem(b)).Values);
+            var sc = new MatrixComplex(2, 2);
+            sc.ValueSet(0, 0, new Complex(1, 0)); sc.ValueSet(0, 1, new Complex(0, 1));
+            sc.ValueSet(1, 0, new Complex(2, 0)); sc.ValueSet(1, 1, new Complex(0, 2));
+            var xc = sc.Inverse();
+            NearAll(Parts(sc), Parts(sc * xc * sc));
+            NearAll(Parts(xc), Parts(xc * sc * xc));
         }
 
         [Fact]

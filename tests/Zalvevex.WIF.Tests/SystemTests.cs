@@ -191,6 +191,11 @@ namespace Zalvevex.WIF.Tests
             Assert.True(comparer.Compare("File2", "file10") < 0);
             Assert.Equal(0, comparer.Compare((object)"ABC", (object)"abc"));
             Assert.True(comparer.Compare("a", "a0") < 0);
+            // Case is folded beyond ASCII too.
+            Assert.Equal(0, comparer.Compare("Ärzte", "ärzte"));
+            string[] umlauts = { "Ärzte10", "ärzte2", "Ärzte1" };
+            umlauts.SortInNaturalOrder();
+            Assert.Equal(new[] { "Ärzte1", "ärzte2", "Ärzte10" }, umlauts);
         }
 
         [Fact]
