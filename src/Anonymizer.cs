@@ -359,6 +359,7 @@ namespace Zalvevex.WIF
           toDel.Add(kvp.Key);
       foreach (string key in toDel)
       {
+        _dictCvcvCvCv2LongSrc.Remove(_dictSeriesUid2CvcvCvCv[key]);
         _dictSeriesUid2CvcvCvCv.Remove(key);
         _dictSeriesUid2NewGuid.Remove(key);
       }
@@ -392,7 +393,9 @@ namespace Zalvevex.WIF
           toDel.Add(kvp.Key);
       foreach (string key in toDel)
       {
+        _dictCvcvCvCv2LongSrc.Remove(_dictSeriesUid2CvcvCvCv[key]);
         _dictSeriesUid2CvcvCvCv.Remove(key);
+        _dictSeriesUid2NewGuid.Remove(key);
       }
       _isNewState = true;
     }
@@ -621,7 +624,7 @@ namespace Zalvevex.WIF
         {
             string directory = Path.GetDirectoryName(Anonymizer.AnonymizerXmlFilePath);
             string csvFilePath = null;
-            if (Directory.Exists(directory))
+            if (directory == "" || Directory.Exists(directory))
             {
                 csvFilePath = Path.Combine(Path.GetDirectoryName(Anonymizer.AnonymizerXmlFilePath), "Anonymizer.csv");
             }
@@ -630,6 +633,22 @@ namespace Zalvevex.WIF
     }
 
     public bool IsAnonymizerXmlFileAvailable { get { return File.Exists(AnonymizerXmlFilePath); }}
+
+    // The dictionary file holds string dictionaries alone, so no other type is read back from it.
+    sealed class DictionariesBinder : SerializationBinder
+    {
+      static readonly Type[] _allowed = { typeof(Dictionary<string, string>), typeof(Dictionary<string, string[]>),
+        typeof(KeyValuePair<string, string>), typeof(KeyValuePair<string, string[]>), EqualityComparer<string>.Default.GetType() };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        Type type = Type.GetType(typeName + ", " + assemblyName);
+        if (Array.IndexOf(_allowed, type) < 0)
+          throw new SerializationException("Not a type of the anonymizer dictionaries: " + typeName);
+        return type;
+      }
+    }
+
     static private Anonymizer DictionariesDeSerialize()
     {
       Anonymizer ano = new Anonymizer();
@@ -687,7 +706,7 @@ namespace Zalvevex.WIF
 
 
                 MemoryStream ms = new MemoryStream(bytes);
-                BinaryFormatter bFormatter = new BinaryFormatter();
+                BinaryFormatter bFormatter = new BinaryFormatter { Binder = new DictionariesBinder() };
 
                 MemoryStream msCompressed = new MemoryStream(bytes);
                 GZipStream unZip = new GZipStream(msCompressed, CompressionMode.Decompress);

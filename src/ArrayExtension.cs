@@ -1998,8 +1998,7 @@ namespace Zalvevex.WIF
 			Vector3 first = (num > 0) ? pts[0] : Vector3.NewInvalid();
 			Vector3 second = (num > 1) ? pts[1] : Vector3.NewInvalid();
 			Vector3 third = (num > 2) ? pts[2] : Vector3.NewInvalid();
-			// Despite its name, last takes the fourth element, not the final one.
-			Vector3 last = (num > 3) ? pts[3] : Vector3.NewInvalid();
+			Vector3 last = (num > 3) ? pts[num - 1] : Vector3.NewInvalid();
 
 			return VectorArrayExtremaToString(first, second, third, last);
 		}
@@ -2011,7 +2010,7 @@ namespace Zalvevex.WIF
 			Vector3 first = (num > 0) ? pts[0] : Vector3.NewInvalid();
 			Vector3 second = (num > 1) ? pts[1] : Vector3.NewInvalid();
 			Vector3 third = (num > 2) ? pts[2] : Vector3.NewInvalid();
-			Vector3 last = (num > 3) ? pts[3] : Vector3.NewInvalid();
+			Vector3 last = (num > 3) ? pts[num - 1] : Vector3.NewInvalid();
 
 			return VectorArrayExtremaToString(first, second, third, last);
 		}
@@ -2023,7 +2022,7 @@ namespace Zalvevex.WIF
 		{
 			string ret = "@{";
 			// The four-point form prints the first point, offsets of the second and third from the
-			// first, and the fourth point in full; fewer points get more decimals.
+			// first, and the last point in full; fewer points get more decimals.
 			if (first.IsValid && second.IsValid && third.IsValid && last.IsValid)
 			{
 				ret += "(" + first.ToStr(2) + "), ";

@@ -44,8 +44,9 @@ namespace Zalvevex.WIF
                 ce(this);
             // The handle exists only if AsyncWaitHandle was read. A handle created later starts
             // signalled if the operation has already completed.
-            if (_waitHandle != null)
-                _waitHandle.Set();
+            lock (_guard)
+                if (_waitHandle != null)
+                    _waitHandle.Set();
         }
 
         public T Result { get; private set; }
@@ -128,6 +129,7 @@ namespace Zalvevex.WIF
         public class Aggregate : AsyncResult<T[]>
         {
             private readonly AsyncResult<T>[] _all;
+            private int _tallied;
 
             public Aggregate(AsyncResult<T>[] items)
             {
@@ -157,8 +159,8 @@ namespace Zalvevex.WIF
             private void Tally()
             {
                 // Each item's completion calls this method, and it returns until every item
-                // reports completed.
-                if (_all.Count(ar => ar.IsCompleted) < _all.Length)
+                // reports completed; only the first call that sees them all completes.
+                if (_all.Count(ar => ar.IsCompleted) < _all.Length || Interlocked.Exchange(ref _tallied, 1) == 1)
                     return;
                 var all = new T[_all.Length];
                 for (int i = 0; i < _all.Length; i++)

@@ -72,9 +72,8 @@ namespace Zalvevex.WIF
         protected virtual void SaveResult(Record record, string path, string suffix, TResult result)
         {
             var serializer = new BinaryFormatter();
-            var stream = File.Create(Path.Combine(path, record.Name + suffix));
-            serializer.Serialize(stream, result);
-            stream.Close();
+            using (var stream = File.Create(Path.Combine(path, record.Name + suffix)))
+                serializer.Serialize(stream, result);
         }
         private Record GetRecord(string signature)
         {
@@ -82,9 +81,10 @@ namespace Zalvevex.WIF
             Record ret = null; // candidate
             // Matching is by prefix, so a shortened signature finds a record. When several records
             // match, the last one in Records wins.
-            foreach (var record in Records)
-                if (record.Signature.StartsWith(signature))
-                    ret = record;
+            lock (Records)
+                foreach (var record in Records)
+                    if (record.Signature.StartsWith(signature))
+                        ret = record;
             return ret;
         }
 
@@ -190,7 +190,7 @@ namespace Zalvevex.WIF
             {
                 // The record is added before the result is saved. Lookups in this session can find
                 // it while the build is still running, before its files exist.
-                Records.Add(record);
+                lock (Records) Records.Add(record);
                 if (started.IsCompleted)
                     Save(record, VersionedFolder, Suffix, started.Result);
                 else
@@ -208,7 +208,7 @@ namespace Zalvevex.WIF
             var record = GetRecord(signature);
             if (string.IsNullOrEmpty(Folder)) return;
             if (record == null)
-                Records.Add(record = new Record(signature));
+                lock (Records) Records.Add(record = new Record(signature));
             Save(record, VersionedFolder, Suffix, result);
         }
         public virtual bool IsPersisted(string signature)

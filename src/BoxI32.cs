@@ -198,10 +198,10 @@ namespace Zalvevex.WIF
 
     public void Erode(int radius)
     {
-      // When the axis is thinner than the erosion, it collapses onto the center rather than
+      // When the axis is no thicker than the erosion, it collapses onto the center rather than
       // inverting. The center is read once, before either corner moves, so both corners end on
       // the same cell.
-      if (Dims.X < 2 * radius)
+      if (Dims.X <= 2 * radius)
       {
         _cornerMin.X = _cornerMax.X = GetCenter().X;
       }
@@ -210,7 +210,7 @@ namespace Zalvevex.WIF
         _cornerMin.X = _cornerMin.X + radius;
         _cornerMax.X = _cornerMax.X - radius;
       }
-      if (Dims.Y < 2 * radius)
+      if (Dims.Y <= 2 * radius)
       {
         _cornerMin.Y = _cornerMax.Y = GetCenter().Y;
       }
@@ -219,7 +219,7 @@ namespace Zalvevex.WIF
         _cornerMin.Y = _cornerMin.Y + radius;
         _cornerMax.Y = _cornerMax.Y - radius;
       }
-      if (Dims.Z < 2 * radius)
+      if (Dims.Z <= 2 * radius)
       {
         _cornerMin.Z = _cornerMax.Z = GetCenter().Z;
         return;
@@ -233,7 +233,7 @@ namespace Zalvevex.WIF
       // A DimI outside 0..2 is ignored. When a collapse happens, the method returns early.
       if (DimI == 0)
       {
-        if (Dims.X < 2 * radius)
+        if (Dims.X <= 2 * radius)
         {
           _cornerMin.X = _cornerMax.X = GetCenter().X;
           return;
@@ -243,7 +243,7 @@ namespace Zalvevex.WIF
       }
       else if (DimI == 1)
       {
-        if (Dims.Y < 2 * radius)
+        if (Dims.Y <= 2 * radius)
         {
           _cornerMin.Y = _cornerMax.Y = GetCenter().Y;
           return;
@@ -253,7 +253,7 @@ namespace Zalvevex.WIF
       }
       else if (DimI == 2)
       {
-        if (Dims.Z < 2 * radius)
+        if (Dims.Z <= 2 * radius)
         {
           _cornerMin.Z = _cornerMax.Z = GetCenter().Z;
           return;

@@ -209,6 +209,7 @@ namespace Zalvevex.WIF
             //_imageQuality==100 ise de sorun yaşamiyoruz.
             MemoryStream ms = new MemoryStream();
             ms.Write(zip, 0, zip.Length);
+            ms.Position = 0;
             return new Bitmap(ms);
         }
         /// <summary>
@@ -242,6 +243,7 @@ namespace Zalvevex.WIF
             finally
             {
                 _Bmp.UnlockBits(bmData);
+                _Bmp.Dispose();
             }
             return _DataI16;
         }
@@ -285,6 +287,7 @@ namespace Zalvevex.WIF
             finally
             {
                 _Bmp.UnlockBits(bmData);
+                _Bmp.Dispose();
             }
 
             return DeCompressByte_dataByte;
@@ -312,6 +315,7 @@ namespace Zalvevex.WIF
             finally
             {
                 _Bmp.UnlockBits(bmData);
+                _Bmp.Dispose();
             }
             return _DataArgb;
         }

@@ -32,7 +32,7 @@ namespace Zalvevex.WIF
                 cpuI = (cpuI % Environment.ProcessorCount + 1) % Environment.ProcessorCount;
             // invert cpu core list
             cpuI = Environment.ProcessorCount - 1 - cpuI;
-            SetThreadAffinityMask(GetCurrentThread(), new IntPtr(1 << cpuI));
+            SetThreadAffinityMask(GetCurrentThread(), new IntPtr(1L << cpuI));
         }
 
 
@@ -41,7 +41,10 @@ namespace Zalvevex.WIF
         static void ThreadStartWorkerSub(object _params)
         {
             ThreadStartArguments tsArgs = (ThreadStartArguments)_params;
-            tsArgs._op(tsArgs._myThreadI, tsArgs._numThreads, tsArgs._threadData, ref tsArgs._ex);
+            // A thrown exception is kept like a reported one, so the caller restores logging and
+            // the thread count before rethrowing it.
+            try { tsArgs._op(tsArgs._myThreadI, tsArgs._numThreads, tsArgs._threadData, ref tsArgs._ex); }
+            catch (Exception e) { tsArgs._ex = e; }
         }
         /// <summary>
         /// Runs func on the suggested number of threads; RunSubs() is mostly meant for cases when funcs.Length > 1

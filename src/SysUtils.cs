@@ -70,7 +70,7 @@ namespace Zalvevex.WIF
             if (ThreadsNum <= 1)
             {
                 IList ThreadDataArray_list = ThreadDataArray as IList;
-                ThreadSub(ThreadDataArray_list[0]);
+                ThreadSub(ThreadDataArray_list != null ? ThreadDataArray_list[0] : null);
             }
             else
             {
@@ -281,7 +281,7 @@ namespace Zalvevex.WIF
             if (!Directory.Exists(dirName))
             {
                 string p = Path.GetDirectoryName(dirName);
-                if (!Directory.Exists(dirName))
+                if (!string.IsNullOrEmpty(p) && !Directory.Exists(p))
                     CreateDirectories(p);
                 Directory.CreateDirectory(dirName);
             }
@@ -747,6 +747,8 @@ namespace Zalvevex.WIF
                         timeNow = new DateTime(year, month, day, hour, minute, second);
                     }
                 }
+                else
+                    client.Close();
             }
             catch (Exception e)
             {
@@ -1110,6 +1112,8 @@ namespace Zalvevex.WIF
                 {
                     int need = count - haveRead;
                     int read = this.BaseStream.Read(buf, off, need);
+                    if (read == 0)
+                        break;
                     haveRead += read;
                     off += read;
                 }
@@ -1119,7 +1123,8 @@ namespace Zalvevex.WIF
             public override byte ReadByte()
             {
                 byte[] buf = new byte[1];
-                this.Read(buf, 0, 1);
+                if (this.Read(buf, 0, 1) == 0)
+                    throw new EndOfStreamException();
                 return buf[0];
             }
 
@@ -1298,7 +1303,7 @@ namespace Zalvevex.WIF
                 Int64 capacity = arraySizeinBytes;
                 using (MemoryMappedFile mmf = MemoryMappedFile.OpenExisting(mapping, MemoryMappedFileRights.Write))
                 {
-                    using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0, capacity))
+                    using (MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor(0, capacity, MemoryMappedFileAccess.Write))
                     {
                         WriteArray<T>(accessor, array, (int)arraySizeinBytes);
                     }
@@ -1714,7 +1719,7 @@ namespace Zalvevex.WIF
                 SysUtils.CleanMemoryHeap();
                 System.GC.WaitForPendingFinalizers();
                 long newSize = _myProcess.PagedMemorySize64;
-                double added = (newSize - _prevSize) / 1048576;
+                double added = (newSize - _prevSize) / 1048576.0;
                 _prevSize = newSize;
                 return added;
             }
@@ -1730,7 +1735,7 @@ namespace Zalvevex.WIF
                 SysUtils.CleanMemoryHeap();
                 System.GC.WaitForPendingFinalizers();
                 _myProcess.Refresh();
-                double used=_myProcess.PagedMemorySize64 / 1048576;
+                double used=_myProcess.PagedMemorySize64 / 1048576.0;
                 return used >= 0 ? (int)(used+0.5) : (int)(used-0.5);
             }
             public double MemPhysicalGB()

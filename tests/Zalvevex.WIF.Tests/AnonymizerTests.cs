@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
 using Zalvevex.WIF;
 
@@ -65,6 +68,14 @@ namespace Zalvevex.WIF.Tests
             Assert.Contains(code7, subjects);
             reloaded.DictionariesSerialize();
             Assert.Equal(code7, Run(Reload(), "Subject^007", "5.7", "5.7.1")[0]);
+
+            // A dictionary file holding any other type is refused before that type is built.
+            var ms = new MemoryStream();
+            using (var zip = new GZipStream(ms, CompressionMode.Compress))
+                new BinaryFormatter().Serialize(zip, new Version(1, 2));
+            File.WriteAllLines(Anonymizer.AnonymizerXmlFilePath, new[] { "<Anonymizer>", "  <Dictionary dt=Base64>",
+                Convert.ToBase64String(ms.ToArray()), "  </Dictionary>", "</Anonymizer>" });
+            Assert.Throws<SerializationException>(() => Reload());
         }
 
         [Fact]

@@ -168,6 +168,10 @@ namespace Zalvevex.WIF.Tests
             Assert.Equal('A', reader.ReadChar());
             Assert.Equal(258, reader.ReadInt32());
             Assert.Equal(9, reader.ReadByte());
+            // A read past the end returns the bytes that were there, and ReadByte finds none.
+            var tail = System.Threading.Tasks.Task.Run(() => new SysUtils.BinReader(new MemoryStream(new byte[] { 1, 2 })).Read(new byte[4], 0, 4));
+            Assert.True(tail.Wait(5000) && tail.Result == 2);
+            Assert.Throws<EndOfStreamException>(() => reader.ReadByte());
         }
 
         [Fact]

@@ -58,6 +58,11 @@ namespace Zalvevex.WIF.Tests
             string root = NewFolder();
             SysUtils.CreateDirectories(Path.Combine(root, "a", "b", "c"));
             Assert.True(Directory.Exists(Path.Combine(root, "a", "b", "c")));
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = root;
+            try { SysUtils.CreateDirectories("single"); }
+            finally { Environment.CurrentDirectory = cwd; }
+            Assert.True(Directory.Exists(Path.Combine(root, "single")));
             File.WriteAllText(Path.Combine(root, "a", "b", "c", "x.txt"), "");
             File.WriteAllText(Path.Combine(root, "a", "x.txt"), "");
             Assert.Equal(2, SysUtils.SearchForFile(root, "x.txt").Count);
