@@ -346,123 +346,89 @@ namespace Zalvevex.WIF
 
         public static string OutputMediaSettingsPath()
         {
-            string outputMediaSettingsPath = Path.Combine(SysUtils.WIFRootPath(), @"UiBase\Resources\OutputMediaSettings");
-
-            return outputMediaSettingsPath;
+            return Path.Combine(SysUtils.WIFRootPath(), @"UiBase\Resources\OutputMediaSettings");
         }
 
 
         public static string FourViewAtlasFullBodyPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp.vu.gz");
         }
 
 
         public static string FourViewAtlasFullBodyPath2()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp_2.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp_2.vu.gz");
         }
 
         public static string FourViewAtlasFullBodyPath3()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp_3.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Full body 71yF 2 mmpp_3.vu.gz");
         }
 
         public static string SpineAtlasPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Spine A 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Spine A 2 mmpp.vu.gz");
         }
         
         public static string FourViewAtlasSkullNeckAndSpinePath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Skull and Spine Atlas 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Skull and Spine Atlas 2 mmpp.vu.gz");
         }
         
         public static string FourViewAtlasKidneyLeftPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Kidney_Left 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Kidney_Left 2 mmpp.vu.gz");
         }
         public static string FourViewAtlasKidneyRightPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Kidney_Right 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Kidney_Right 2 mmpp.vu.gz");
         }
 
         public static string FourViewAtlasSkullAndNeckPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "SkullAndNeck 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "SkullAndNeck 2 mmpp.vu.gz");
         }
         public static string FourViewAtlasSkullAndNeckBPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "SkullAndNeckB 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "SkullAndNeckB 2 mmpp.vu.gz");
         }
         public static string FourViewAtlasSkullAndNeckCPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "SkullAndNeckC 2 mmpp.vu.gz");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "SkullAndNeckC 2 mmpp.vu.gz");
         }
 
 
         public static string FourViewAtlasHeadAirPath()
         {
-            string fourViewAtlasHeadAirPath = Path.Combine(AtlasesPath, "HeadAir 2 mmpp.vu.gz");
-
-            return fourViewAtlasHeadAirPath;
+            return Path.Combine(AtlasesPath, "HeadAir 2 mmpp.vu.gz");
         }
 
         public static string FullBodyAtlasPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Full_Body_Atlas_2.7_mm.ss");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Full_Body_Atlas_2.7_mm.ss");
         }
 
 
         public static string HeadAtlasPath()
         {
-            string fourViewAtlasSkullAndNeckPath = Path.Combine(AtlasesPath, "Head_Atlas_2.7_mm.ss");
-
-            return fourViewAtlasSkullAndNeckPath;
+            return Path.Combine(AtlasesPath, "Head_Atlas_2.7_mm.ss");
         }
 
 
         public static string FourViewAtlasProstatePath()
         {
-            string fourViewAtlasProstatePath = Path.Combine(AtlasesPath, "Prostate_Atlas.vu.gz");
-
-            return fourViewAtlasProstatePath;
+            return Path.Combine(AtlasesPath, "Prostate_Atlas.vu.gz");
         }
 
         public static string FourViewAtlasAbdomenBonesPath()
         {
-            string fourViewAtlasAbdomenBonesPath = Path.Combine(AtlasesPath, "Abdomen bones 2 mmpp.vu.gz");
-
-            return fourViewAtlasAbdomenBonesPath;
+            return Path.Combine(AtlasesPath, "Abdomen bones 2 mmpp.vu.gz");
         }
 
         public static string FourViewAtlasAbdomenBonesWithPcurvesPath()
         {
-            string fourViewAtlasAbdomenBonesWithPcurvesPath = Path.Combine(AtlasesPath, "Abdomen bones 2 mmpp_With_P_Curves.vu.gz");
-
-            return fourViewAtlasAbdomenBonesWithPcurvesPath;
+            return Path.Combine(AtlasesPath, "Abdomen bones 2 mmpp_With_P_Curves.vu.gz");
         }
 
         #endregion
