@@ -91,7 +91,7 @@ namespace Zalvevex.WIF
         {
             int[] dims = new int[3];
             for (int d = 0; d <= 2; d++)
-                dims[d] = (int)Math.Ceiling((double)_dims[d] / (double)pixelSizeFactor[d]);
+                dims[d] = (int)Math.Ceiling((double)_dims[d] / pixelSizeFactor[d]);
 
             Array3DBoolean volT = new Array3DBoolean(dims[0], dims[1], dims[2]);
             int threadsCount = SysUtils.SuggestedThreadsCount;

@@ -82,9 +82,9 @@ namespace Zalvevex.WIF
             int j1 = (int)System.Math.Floor(j);
             int k1 = (int)System.Math.Floor(k);
 
-            double li1 = i - (double)i1;
-            double lj1 = j - (double)j1;
-            double lk1 = k - (double)k1;
+            double li1 = i - i1;
+            double lj1 = j - j1;
+            double lk1 = k - k1;
 
             double val =
                 _values[k1][j1 * _grid.DimX + i1] * ((1d - li1) * (1d - lj1) * (1d - lk1)) +

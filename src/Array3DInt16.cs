@@ -72,9 +72,9 @@ namespace Zalvevex.WIF
             int j1 = (int)System.Math.Floor(j);
             int k1 = (int)System.Math.Floor(k);
 
-            double li1 = i - (double)i1;
-            double lj1 = j - (double)j1;
-            double lk1 = k - (double)k1;
+            double li1 = i - i1;
+            double lj1 = j - j1;
+            double lk1 = k - k1;
 
             double val =
                 _values[k1][j1 * _grid.DimX + i1] * ((1 - li1) * (1 - lj1) * (1 - lk1)) +
@@ -329,7 +329,7 @@ namespace Zalvevex.WIF
                             }
                             // Results are held apart from img until the whole line is convolved,
                             // so that neighbours read unfiltered input.
-                            result[k] = (System.Int32)sum;
+                            result[k] = sum;
 
                         }
 
@@ -338,7 +338,7 @@ namespace Zalvevex.WIF
                         {
                             // Adding 1<<15 before the shift by 16 rounds the fixed-point sum to
                             // nearest.
-                            img[ij] = (System.Int16)((System.Int32)((result[k] + (1 << 15)) >> 16));
+                            img[ij] = (System.Int16)((result[k] + (1 << 15)) >> 16);
                             ij += p.PixelStride;
                         }
                     }
@@ -372,12 +372,12 @@ namespace Zalvevex.WIF
                             {
                                 sum += (intermediateLine[k + t] * p.KernelQ16[t]);
                             }
-                            result[k] = (System.Int32)sum;
+                            result[k] = sum;
                         }
 
                         for (int k = 0; k < p.PixelsPerLine; k++)
                         {
-                            Values[k][line + iim * DimX] = (System.Int16)((System.Int32)((result[k] + (1 << 15)) >> 16));
+                            Values[k][line + iim * DimX] = (System.Int16)((result[k] + (1 << 15)) >> 16);
                         }
                     }
                 }

@@ -72,9 +72,9 @@ namespace Zalvevex.WIF
 
             // The fractional parts are the weights toward the upper neighbour. For example, i =
             // 2.25 gives i1 = 2 and li1 = 0.25, so voxel 2 gets weight 0.75 and voxel 3 gets 0.25.
-            double li1 = i - (double)i1;
-            double lj1 = j - (double)j1;
-            double lk1 = k - (double)k1;
+            double li1 = i - i1;
+            double lj1 = j - j1;
+            double lk1 = k - k1;
 
             double val =
                 _values[k1][j1 * DimX + i1] * ((1 - li1) * (1 - lj1) * (1 - lk1)) +

@@ -1780,7 +1780,7 @@ namespace Zalvevex.WIF
 				average += vals[i];
 			}
 
-			average /= (double)(maxI + 1);
+			average /= maxI + 1;
 
 			return average;
 		}
@@ -1800,7 +1800,7 @@ namespace Zalvevex.WIF
 				average += vals[i];
 			}
 
-			average /= (double)(maxI + 1);
+			average /= maxI + 1;
 
 			return average;
 		}
@@ -1820,7 +1820,7 @@ namespace Zalvevex.WIF
 				average += vals[i];
 			}
 
-			average /= (double)(maxI + 1);
+			average /= maxI + 1;
 
 			return average;
 		}
@@ -1845,7 +1845,7 @@ namespace Zalvevex.WIF
 				return double.NaN;
 			}
 
-			return average / (double)count;
+			return average / count;
 		}
 
 

@@ -119,7 +119,7 @@ namespace Zalvevex.WIF
 
     public bool IsInside(Vector3 pos)
     {
-      if (CornerMin.X <= pos.X && pos.X <= (float)CornerMax.X && CornerMin.Y <= pos.Y && pos.Y <= (float)CornerMax.Y && CornerMin.Z <= pos.Z && pos.Z <= (float)CornerMax.Z)
+      if (CornerMin.X <= pos.X && pos.X <= CornerMax.X && CornerMin.Y <= pos.Y && pos.Y <= CornerMax.Y && CornerMin.Z <= pos.Z && pos.Z <= CornerMax.Z)
       {
         return true;
       }
@@ -364,40 +364,40 @@ namespace Zalvevex.WIF
     {
       // Coordinates are rounded half away from zero. The comparison is against the old corner, so
       // 0.4 below min can round back to min itself.
-      if (pos.X < (float)CornerMin.X)
+      if (pos.X < CornerMin.X)
       {
-        double value = (double)pos.X;
+        double value = pos.X;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMin.X = rounded;
       }
-      else if (pos.X > (float)CornerMax.X)
+      else if (pos.X > CornerMax.X)
       {
-        double value = (double)pos.X;
+        double value = pos.X;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMax.X = rounded;
       }
-      if (pos.Y < (float)CornerMin.Y)
+      if (pos.Y < CornerMin.Y)
       {
-        double value = (double)pos.Y;
+        double value = pos.Y;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMin.Y = rounded;
       }
-      else if (pos.Y > (float)CornerMax.Y)
+      else if (pos.Y > CornerMax.Y)
       {
-        double value = (double)pos.Y;
+        double value = pos.Y;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMax.Y = rounded;
       }
-      if (pos.Z < (float)CornerMin.Z)
+      if (pos.Z < CornerMin.Z)
       {
-        double value = (double)pos.Z;
+        double value = pos.Z;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMin.Z = rounded;
         return;
       }
-      if (pos.Z > (float)CornerMax.Z)
+      if (pos.Z > CornerMax.Z)
       {
-        double value = (double)pos.Z;
+        double value = pos.Z;
         int rounded = (int)(value >= 0 ? value + 0.5 : value - 0.5);
         _cornerMax.Z = rounded;
       }

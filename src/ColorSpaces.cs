@@ -302,9 +302,9 @@ namespace Zalvevex.WIF
         {
             // normalize to 0..1
             decimal v2, v3, C;
-            decimal R = (decimal) red/255m;
-            decimal G = (decimal) green/255m;
-            decimal B = (decimal) blue/255m;
+            decimal R = red/255m;
+            decimal G = green/255m;
+            decimal B = blue/255m;
             v2 = Math.Min(Math.Min(R, G), B);
             v3 = Math.Max(Math.Max(R, G), B);
             decimal V = v3;

@@ -227,14 +227,14 @@ namespace Zalvevex.WIF
                 // create a list of fields excluding the events
                 foreach (FieldInfo F in FI)
                     if (!F.IsNotSerialized && !HashEvent.ContainsKey(F.Name))
-                        SerializableFields.Add((FieldInfo)F);
+                        SerializableFields.Add(F);
             }
             else
             {
                 // return all serializable fields
                 foreach (FieldInfo F in FI)
                     if (!F.IsNotSerialized)
-                        SerializableFields.Add((FieldInfo)F);
+                        SerializableFields.Add(F);
             }
 
             return SerializableFields;
@@ -429,7 +429,7 @@ namespace Zalvevex.WIF
             byte[] buffer = ms.ToArray();
             Int32 hash = 3; // Any is OK, but it must be deterministic
             for (Int32 i = 0; i < buffer.Length; i++)
-                hash ^= (Int32)buffer[i] << (((Int32)i % 4) * 8); // endian free
+                hash ^= buffer[i] << ((i % 4) * 8); // endian free
             return hash;
         }
 

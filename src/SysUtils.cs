@@ -642,7 +642,7 @@ namespace Zalvevex.WIF
             QueryTimeDelegate qtd = (QueryTimeDelegate)((AsyncResult)ar).AsyncDelegate;
 
             // Obtain the result.
-            DateTime d = (DateTime)qtd.EndInvoke(ar);
+            DateTime d = qtd.EndInvoke(ar);
             if (d != DateTime.MaxValue)
                 finalDt = d;
         }
@@ -995,7 +995,7 @@ namespace Zalvevex.WIF
                     }
                     catch (Exception)
                     {
-                        availableGBs[gbAmountId] = ((double)gbs.Count) * amounts[gbAmountId] / 1024.0;
+                        availableGBs[gbAmountId] = gbs.Count * amounts[gbAmountId] / 1024.0;
                         gbs = null;
                         GC.Collect();
                     }
@@ -1766,7 +1766,7 @@ namespace Zalvevex.WIF
 
         static void DrawShadow(this Graphics graphics, PenWif pen, ColorWif shadowColor, Point p1, Point p2)
         {
-            DrawShadow(graphics, (float)p1.X, (float)p1.Y, (float)p2.X, (float)p2.Y, pen, shadowColor);
+            DrawShadow(graphics, p1.X, p1.Y, p2.X, p2.Y, pen, shadowColor);
         }
 
         public static void DrawLineWithShadow(Graphics G, Vector3 p1, Vector3 p2, PenWif _pen, ColorWif shadowColor)
