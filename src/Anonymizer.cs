@@ -451,8 +451,6 @@ namespace Zalvevex.WIF
     uint Cvcv2Number(string s)
     {
       uint index = 0;
-      uint consoLen = (uint)_consonants.Length;
-      uint vowelLen = (uint)_vowels.Length;
 
       String labels = _consonants;
 
@@ -705,7 +703,6 @@ namespace Zalvevex.WIF
 
 
 
-                MemoryStream ms = new MemoryStream(bytes);
                 BinaryFormatter bFormatter = new BinaryFormatter { Binder = new DictionariesBinder() };
 
                 MemoryStream msCompressed = new MemoryStream(bytes);

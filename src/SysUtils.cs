@@ -115,7 +115,6 @@ namespace Zalvevex.WIF
         {
             string envValue = Environment.GetEnvironmentVariable(envVariableName);
             string wifTempValue = Environment.GetEnvironmentVariable("WIF_TEMP");
-            string tempValue = Environment.GetEnvironmentVariable("TEMP");
             string fallback1 = "C:\\";
             long fallback2 = 0;
             foreach (var di in DriveInfo.GetDrives())
@@ -832,7 +831,6 @@ namespace Zalvevex.WIF
                 assem = System.Reflection.Assembly.GetExecutingAssembly();
 
             var assemblyName = assem.GetName();
-            var ver = assemblyName.Version;
             var appName = assemblyName.Name;
             return appName;
         }
@@ -856,7 +854,6 @@ namespace Zalvevex.WIF
             if (mWithSvn.Success)
             {
                 label = appName + " " + mWithSvn.Groups["datetime"].Value;
-                string svn = mWithSvn.Groups["svn"].Value;
             }
 
             string versionInfo = string.Format(" V{0}.{1}.{2}.{3}", ver.Major, ver.Minor, ver.Build, ver.Revision);
