@@ -487,76 +487,76 @@ namespace Zalvevex.WIF {
 		/// thrown.
 		/// </summary>
 		public static void Test() {
-			Matrix a = new Matrix(10, 10);
-			Log.Info(("Zero 10 x 10 matrix:\r\n" + a.ToString()));
-			a.IdentityMe();
-			Log.Info(("Identity 10 x 10 matrix:\r\n" + a.ToString()));
-			a.RandomizeMe();
-			Log.Info(("Random 10 x 10 matrix:\r\n" + a.ToString()));
-			a.TransposeMe();
-			Log.Info(("Transpose: \r\n" + a.ToString()));
-			a = new Matrix(5, 3);
-			a.RandomizeMe();
-			Log.Info(("Random 5 x 3 matrix:\r\n" + a.ToString()));
-			a.TransposeMe();
-			Log.Info(("Transpose:\r\n" + a.ToString()));
-			Matrix b = new Matrix(3, 2);
-			b.ValueSet(0, 0, 4);
-			b.ValueSet(0, 1, 3);
-			b.ValueSet(1, 0, 8);
-			b.ValueSet(1, 1, -2.3);
-			b.ValueSet(2, 0, -10);
-			b.ValueSet(2, 1, 3.141592653589793);
-			Matrix c = new Matrix(2, 5);
-			c.ValueSet(0, 0, -3.2);
-			c.ValueSet(0, 1, 2.8);
-			c.ValueSet(0, 2, 3);
-			c.ValueSet(0, 3, -0.9);
-			c.ValueSet(0, 4, 5.2);
-			c.ValueSet(1, 0, -3.141592653589793);
-			c.ValueSet(1, 1, 0.2);
-			c.ValueSet(1, 2, 2.1);
-			c.ValueSet(1, 3, -0.9);
-			c.ValueSet(1, 4, 12);
-			Log.Info(("Matrix a:\r\n" + b.ToString()));
-			Log.Info(("Matrix b:\r\n" + c.ToString()));
-			Matrix m = (b*c);
-			Log.Info(("Matrix c = a * b:\r\n" + m.ToString()));
-			Matrix m1 = (0.2*m);
-			Log.Info(("Matrix d = 0.2 * c:\r\n" + m1.ToString()));
-			Matrix m2 = (m/-0.7);
-			Log.Info(("Matrix e = c / -0.7:\r\n" + m2.ToString()));
-			Matrix d = new Matrix(3, 3);
-			d.ValueSet(0, 0, 10);
-			d.ValueSet(0, 1, 3);
-			d.ValueSet(0, 2, -8);
-			d.ValueSet(1, 0, -2.5);
-			d.ValueSet(1, 1, -12);
-			d.ValueSet(1, 2, 9.2);
-			d.ValueSet(2, 0, 2.3);
-			d.ValueSet(2, 1, -0.9);
-			d.ValueSet(2, 2, 4.3);
-			Log.Info(("Matrix f:\r\n" + d.ToString()));
-			Matrix m3 = d.Inverse();
-			Log.Info(("Matrix g = f^(-1):\r\n" + m3.ToString()));
-			Log.Info(("Matrix g * f = \r\n" + ((m3*d).ToString())));
-			Matrix e = new Matrix(500, 500);
+			Matrix m = new Matrix(10, 10);
+			Log.Info(("Zero 10 x 10 matrix:\r\n" + m.ToString()));
+			m.IdentityMe();
+			Log.Info(("Identity 10 x 10 matrix:\r\n" + m.ToString()));
+			m.RandomizeMe();
+			Log.Info(("Random 10 x 10 matrix:\r\n" + m.ToString()));
+			m.TransposeMe();
+			Log.Info(("Transpose: \r\n" + m.ToString()));
+			m = new Matrix(5, 3);
+			m.RandomizeMe();
+			Log.Info(("Random 5 x 3 matrix:\r\n" + m.ToString()));
+			m.TransposeMe();
+			Log.Info(("Transpose:\r\n" + m.ToString()));
+			Matrix m4 = new Matrix(3, 2);
+			m4.ValueSet(0, 0, 4);
+			m4.ValueSet(0, 1, 3);
+			m4.ValueSet(1, 0, 8);
+			m4.ValueSet(1, 1, -2.3);
+			m4.ValueSet(2, 0, -10);
+			m4.ValueSet(2, 1, 3.141592653589793);
+			Matrix m5 = new Matrix(2, 5);
+			m5.ValueSet(0, 0, -3.2);
+			m5.ValueSet(0, 1, 2.8);
+			m5.ValueSet(0, 2, 3);
+			m5.ValueSet(0, 3, -0.9);
+			m5.ValueSet(0, 4, 5.2);
+			m5.ValueSet(1, 0, -3.141592653589793);
+			m5.ValueSet(1, 1, 0.2);
+			m5.ValueSet(1, 2, 2.1);
+			m5.ValueSet(1, 3, -0.9);
+			m5.ValueSet(1, 4, 12);
+			Log.Info(("Matrix a:\r\n" + m4.ToString()));
+			Log.Info(("Matrix b:\r\n" + m5.ToString()));
+			Matrix m6 = (m4*m5);
+			Log.Info(("Matrix c = a * b:\r\n" + m6.ToString()));
+			Matrix m7 = (0.2*m6);
+			Log.Info(("Matrix d = 0.2 * c:\r\n" + m7.ToString()));
+			Matrix m8 = (m6/-0.7);
+			Log.Info(("Matrix e = c / -0.7:\r\n" + m8.ToString()));
+			Matrix m9 = new Matrix(3, 3);
+			m9.ValueSet(0, 0, 10);
+			m9.ValueSet(0, 1, 3);
+			m9.ValueSet(0, 2, -8);
+			m9.ValueSet(1, 0, -2.5);
+			m9.ValueSet(1, 1, -12);
+			m9.ValueSet(1, 2, 9.2);
+			m9.ValueSet(2, 0, 2.3);
+			m9.ValueSet(2, 1, -0.9);
+			m9.ValueSet(2, 2, 4.3);
+			Log.Info(("Matrix f:\r\n" + m9.ToString()));
+			Matrix m10 = m9.Inverse();
+			Log.Info(("Matrix g = f^(-1):\r\n" + m10.ToString()));
+			Log.Info(("Matrix g * f = \r\n" + ((m10*m9).ToString())));
+			Matrix m11 = new Matrix(500, 500);
 			Log.Info("Matrix h = 500 x 500 matrix.");
 			Log.TimerEnter("h.RandomizeMe()", "");
-			e.RandomizeMe();
+			m11.RandomizeMe();
 			Log.TimerLeave("h.RandomizeMe()", "");
 			Log.TimerEnter("h.Inverse()", "");
-			Matrix mE = e.Inverse();
+			Matrix m12 = m11.Inverse();
 			Log.TimerLeave("h.Inverse()", "");
 			Log.TimerEnter("h.Operator *=()", "");
 			// Compound assignment rebinds e to the product h*h^-1; only its diagonal is compared
 			// to 1 below, off-diagonal values are not checked.
-			e *= mE;
+			m11 *= m12;
 			Log.TimerLeave("h.Operator *=()", "");
-			double[] hMatrix = e.Values;
+			double[] hMatrix = m11.Values;
 			bool isIdentity = true;
-			for (int i = 0; i < e.NRows; i++) {
-				if ((System.Math.Abs((hMatrix[(i*e.NCols + i)] - 1)) > 1e-06)) {
+			for (int i = 0; i < m11.NRows; i++) {
+				if ((System.Math.Abs((hMatrix[(i*m11.NCols + i)] - 1)) > 1e-06)) {
 					isIdentity = false;
 					break;
 				}
@@ -567,7 +567,7 @@ namespace Zalvevex.WIF {
 			j.ValueSet(1, 2);
 			j.ValueSet(2, -4);
 			Log.Info(("Vector j = \r\n" + j.ToString()));
-			j = (d*j);
+			j = (m9*j);
 			Log.Info(("f * j = \r\n" + j.ToString()));
 			Log.Info("Symmetric eigensystem test: \r\n");
 			Matrix k = new Matrix(500, 500);
@@ -575,84 +575,84 @@ namespace Zalvevex.WIF {
 			// Mirrors the upper triangle into the lower so the matrix passes the symmetry check in
 			// EigensystemSymmetric.
 			for (int i = 0; i < k.NRows; i++) {
-				for (int num = (i + 1); num < k.NCols; num++) {
-					k.ValueSet(num, i, k.ValueGet(i, num));
+				for (int col = (i + 1); col < k.NCols; col++) {
+					k.ValueSet(col, i, k.ValueGet(i, col));
 				}
 			}
-			VectorN[] values;
-			double[] numArray;
+			VectorN[] eigenvectors;
+			double[] eigenvalues;
 			Log.TimerEnter("Matrix.SymmetricEigensystem()", "");
-			k.EigensystemSymmetric(out values, out numArray);
+			k.EigensystemSymmetric(out eigenvectors, out eigenvalues);
 			Log.TimerLeave("Matrix.SymmetricEigensystem()", "");
-			VectorN[] vectorNArray = new VectorN[values.Length];
-			for (int i = 0; i < values.Length; i++) {
+			VectorN[] reconstructed = new VectorN[eigenvectors.Length];
+			for (int i = 0; i < eigenvectors.Length; i++) {
 				// For an eigenpair, k*v / lambda should equal v; the difference is tested against
 				// 1e-06.
-				vectorNArray[i] = k*values[i];
-				for (int num = 0; (num < values[i].NElements); num++) {
-					vectorNArray[i].Values[num] = (vectorNArray[i].Values[num]/numArray[i]);
+				reconstructed[i] = k*eigenvectors[i];
+				for (int index = 0; (index < eigenvectors[i].NElements); index++) {
+					reconstructed[i].Values[index] = (reconstructed[i].Values[index]/eigenvalues[i]);
 				}
 			}
 
-			bool b1 = true;
-			for (int i = 0; i < values.Length; i++) {
-				VectorN n = (values[i] - vectorNArray[i]);
-				for (int num1 = 0; num1 < n.Values.Length; num1++) {
-					if ((System.Math.Abs(n.Values[num1]) > 1e-06)) {
-						b1 = false;
+			bool pass = true;
+			for (int i = 0; i < eigenvectors.Length; i++) {
+				VectorN difference = (eigenvectors[i] - reconstructed[i]);
+				for (int index = 0; index < difference.Values.Length; index++) {
+					if ((System.Math.Abs(difference.Values[index]) > 1e-06)) {
+						pass = false;
 						break;
 					}
 				}
-				if (!b1) {
+				if (!pass) {
 					break;
 				}
 			}
 
-			Log.Info(("Pass? = " + (b1.ToString() + "\r\n")));
+			Log.Info(("Pass? = " + (pass.ToString() + "\r\n")));
 			Log.Info("Real eigensystem test: \r\n");
 			Matrix l = new Matrix(4, 4);
 			l.RandomizeMe(-3, 3);
 			Log.Info(("Matrix l:\r\n" + l.ToString() + "\r\n"));
-			VectorNComplex[] lc = null;
-			Complex[] v = null;
-			l.EigensystemReal(ref lc, ref v);
-			MatrixComplex lcm = new MatrixComplex(l.NRows, l.NCols);
+			VectorNComplex[] lEigenvectors = null;
+			Complex[] lEigenvalues = null;
+			l.EigensystemReal(ref lEigenvectors, ref lEigenvalues);
+			MatrixComplex lc = new MatrixComplex(l.NRows, l.NCols);
 			for (int i = 0; i < l.NRows; i++) {
-				for (int num = 0; num < l.NCols; num++) {
-					lcm.Values[(i*l.NRows + num)] = new Complex(l.Values[(i*l.NRows + num)], 0);
+				for (int col = 0; col < l.NCols; col++) {
+					lc.Values[(i*l.NRows + col)] = new Complex(l.Values[(i*l.NRows + col)], 0);
 				}
 			}
 
-			MatrixComplex mcm = new MatrixComplex(l.NRows, l.NCols);
-			for (int i = 0; i < mcm.NRows; i++) {
-				for (int num = 0; num < mcm.NCols; num++) {
+			MatrixComplex mc = new MatrixComplex(l.NRows, l.NCols);
+			for (int i = 0; i < mc.NRows; i++) {
+				for (int row = 0; row < mc.NCols; row++) {
 					// Eigenvector i is written as column i, so lc*mc should equal mc with column i
 					// scaled by eigenvalue i.
-					mcm.Values[(num*mcm.NRows + i)] = lc[i].Values[num];
+					mc.Values[(row*mc.NRows + i)] = lEigenvectors[i].Values[row];
 				}
 			}
 
-			Log.Info(("Matrix lc (l as a complex matrix):\r\n" + lcm.ToString() + "\r\n"));
-			Log.Info(("Matrix mc (eigenvectors in columns):\r\n" + mcm.ToString() + "\r\n"));
+			Log.Info(("Matrix lc (l as a complex matrix):\r\n" + lc.ToString() + "\r\n"));
+			Log.Info(("Matrix mc (eigenvectors in columns):\r\n" + mc.ToString() + "\r\n"));
 			Log.Info("Eigenvalues:\r\n");
 			string s = "";
-			// Joins all eigenvalues but the last with ", ", then adds the last; v must hold at
-			// least one element.
-			for (int i = 0; i <= ((v.Length - 1) - 1); i++) {
-				s = (s + (v[i].ToString() + ", "));
+			// Joins all eigenvalues but the last with ", ", then adds the last; lEigenvalues must
+			// hold at least one element.
+			for (int i = 0; i <= ((lEigenvalues.Length - 1) - 1); i++) {
+				s = (s + (lEigenvalues[i].ToString() + ", "));
 			}
-			s = (s + v[(v.Length - 1)].ToString());
+			s = (s + lEigenvalues[(lEigenvalues.Length - 1)].ToString());
 			Log.Info((s + "\r\n"));
-			MatrixComplex n1 = (lcm*mcm);
-			Log.Info(("Matrix lc * mc:\r\n" + (n1.ToString() + "\r\n")));
-			for (int i = 0; i < n1.NRows; i++) {
-				for (int num = 0; num < n1.NCols; num++) {
-					// Dividing column num by eigenvalue num should reproduce mc when the
+			MatrixComplex lcTimesMc = (lc*mc);
+			Log.Info(("Matrix lc * mc:\r\n" + (lcTimesMc.ToString() + "\r\n")));
+			for (int i = 0; i < lcTimesMc.NRows; i++) {
+				for (int col = 0; col < lcTimesMc.NCols; col++) {
+					// Dividing column col by eigenvalue col should reproduce mc when the
 					// eigenpairs are correct.
-					n1.Values[(i*n1.NCols + num)] = (n1.Values[(i*n1.NCols + num)]/v[num]);
+					lcTimesMc.Values[(i*lcTimesMc.NCols + col)] = (lcTimesMc.Values[(i*lcTimesMc.NCols + col)]/lEigenvalues[col]);
 				}
 			}
-			Log.Info(("Matrix lc * mc / eigenValues:\r\n" + (n1.ToString() + "\r\n")));
+			Log.Info(("Matrix lc * mc / eigenValues:\r\n" + (lcTimesMc.ToString() + "\r\n")));
 		}
 	}
 }
