@@ -649,33 +649,33 @@ namespace Zalvevex.WIF
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k = indx; k <= loopTo; k++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k] = ColorWif.PerceptionUniformColors9x7(4, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l = indx; l <= loopTo; l++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l] = ColorWif.PerceptionUniformColors9x7(4, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m = indx; m <= loopTo; m++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m] = ColorWif.PerceptionUniformColors9x7(4, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n = indx; n <= loopTo; n++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n] = ColorWif.PerceptionUniformColors9x7(4, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
@@ -686,241 +686,241 @@ namespace Zalvevex.WIF
             loopTo = Math.Min(loopTo, returns.Length - 1);
             // In this reversed table each hue runs from brightness 5 down to 1.
             // BuiltLutArgbRainbow runs the same hue from 1 up to 5, except for hue 4.
-            for (var i1 = indx; i1 <= loopTo; i1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i1] = ColorWif.PerceptionUniformColors9x7(3, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j1 = indx; j1 <= loopTo; j1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j1] = ColorWif.PerceptionUniformColors9x7(3, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k1 = indx; k1 <= loopTo; k1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k1] = ColorWif.PerceptionUniformColors9x7(3, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l1 = indx; l1 <= loopTo; l1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l1] = ColorWif.PerceptionUniformColors9x7(3, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m1 = indx; m1 <= loopTo; m1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m1] = ColorWif.PerceptionUniformColors9x7(3, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n1 = indx; n1 <= loopTo; n1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n1] = ColorWif.PerceptionUniformColors9x7(2, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i2 = indx; i2 <= loopTo; i2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i2] = ColorWif.PerceptionUniformColors9x7(2, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j2 = indx; j2 <= loopTo; j2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j2] = ColorWif.PerceptionUniformColors9x7(2, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k2 = indx; k2 <= loopTo; k2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k2] = ColorWif.PerceptionUniformColors9x7(2, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l2 = indx; l2 <= loopTo; l2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l2] = ColorWif.PerceptionUniformColors9x7(2, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m2 = indx; m2 <= loopTo; m2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m2] = ColorWif.PerceptionUniformColors9x7(1, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n2 = indx; n2 <= loopTo; n2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n2] = ColorWif.PerceptionUniformColors9x7(1, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i3 = indx; i3 <= loopTo; i3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i3] = ColorWif.PerceptionUniformColors9x7(1, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j3 = indx; j3 <= loopTo; j3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j3] = ColorWif.PerceptionUniformColors9x7(1, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k3 = indx; k3 <= loopTo; k3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k3] = ColorWif.PerceptionUniformColors9x7(1, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l3 = indx; l3 <= loopTo; l3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l3] = ColorWif.PerceptionUniformColors9x7(8, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m3 = indx; m3 <= loopTo; m3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m3] = ColorWif.PerceptionUniformColors9x7(8, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n3 = indx; n3 <= loopTo; n3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n3] = ColorWif.PerceptionUniformColors9x7(8, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i4 = indx; i4 <= loopTo; i4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i4] = ColorWif.PerceptionUniformColors9x7(8, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j4 = indx; j4 <= loopTo; j4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j4] = ColorWif.PerceptionUniformColors9x7(8, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k4 = indx; k4 <= loopTo; k4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k4] = ColorWif.PerceptionUniformColors9x7(7, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l4 = indx; l4 <= loopTo; l4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l4] = ColorWif.PerceptionUniformColors9x7(7, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m4 = indx; m4 <= loopTo; m4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m4] = ColorWif.PerceptionUniformColors9x7(7, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n4 = indx; n4 <= loopTo; n4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n4] = ColorWif.PerceptionUniformColors9x7(7, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i5 = indx; i5 <= loopTo; i5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i5] = ColorWif.PerceptionUniformColors9x7(7, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j5 = indx; j5 <= loopTo; j5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j5] = ColorWif.PerceptionUniformColors9x7(6, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k5 = indx; k5 <= loopTo; k5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k5] = ColorWif.PerceptionUniformColors9x7(6, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l5 = indx; l5 <= loopTo; l5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l5] = ColorWif.PerceptionUniformColors9x7(6, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m5 = indx; m5 <= loopTo; m5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m5] = ColorWif.PerceptionUniformColors9x7(6, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n5 = indx; n5 <= loopTo; n5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n5] = ColorWif.PerceptionUniformColors9x7(6, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
@@ -928,90 +928,90 @@ namespace Zalvevex.WIF
             // 100 gives 150, and 101 also gives 150.
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i6 = indx; i6 <= loopTo; i6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i6] = ColorWif.PerceptionUniformColors9x7(5, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j6 = indx; j6 <= loopTo; j6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j6] = ColorWif.PerceptionUniformColors9x7(5, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k6 = indx; k6 <= loopTo; k6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k6] = ColorWif.PerceptionUniformColors9x7(5, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l6 = indx; l6 <= loopTo; l6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l6] = ColorWif.PerceptionUniformColors9x7(5, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var m6 = indx; m6 <= loopTo; m6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m6] = ColorWif.PerceptionUniformColors9x7(5, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var n6 = indx; n6 <= loopTo; n6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n6] = ColorWif.PerceptionUniformColors9x7(0, 1).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 1).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var i7 = indx; i7 <= loopTo; i7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i7] = ColorWif.PerceptionUniformColors9x7(0, 2).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 2).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var j7 = indx; j7 <= loopTo; j7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j7] = ColorWif.PerceptionUniformColors9x7(0, 3).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 3).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var k7 = indx; k7 <= loopTo; k7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k7] = ColorWif.PerceptionUniformColors9x7(0, 4).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 4).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, returns.Length - 1);
-            for (var l7 = indx; l7 <= loopTo; l7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l7] = ColorWif.PerceptionUniformColors9x7(0, 5).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 5).ToU32();
             }
 
             indx = Math.Min(loopTo + 1, returns.Length - 1);
             // The last band always runs to the end of the table, so every value above the scale
             // gets entry (0,6).
             loopTo = returns.Length - 1;
-            for (int m7 = indx; m7 <= loopTo; m7++)
+            for (int j = indx; j <= loopTo; j++)
             {
-                returns[m7] = ColorWif.PerceptionUniformColors9x7(0, 6).ToU32();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 6).ToU32();
             }
 
             return returns;
@@ -1048,361 +1048,361 @@ namespace Zalvevex.WIF
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k = indx; k <= loopTo; k++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k] = ColorWif.PerceptionUniformColors9x7(4, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l = indx; l <= loopTo; l++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l] = ColorWif.PerceptionUniformColors9x7(4, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m = indx; m <= loopTo; m++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m] = ColorWif.PerceptionUniformColors9x7(4, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n = indx; n <= loopTo; n++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n] = ColorWif.PerceptionUniformColors9x7(4, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(4, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i1 = indx; i1 <= loopTo; i1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i1] = ColorWif.PerceptionUniformColors9x7(3, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt / 4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j1 = indx; j1 <= loopTo; j1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j1] = ColorWif.PerceptionUniformColors9x7(3, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt / 4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k1 = indx; k1 <= loopTo; k1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k1] = ColorWif.PerceptionUniformColors9x7(3, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt / 4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l1 = indx; l1 <= loopTo; l1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l1] = ColorWif.PerceptionUniformColors9x7(3, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m1 = indx; m1 <= loopTo; m1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m1] = ColorWif.PerceptionUniformColors9x7(3, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(3, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n1 = indx; n1 <= loopTo; n1++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n1] = ColorWif.PerceptionUniformColors9x7(2, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i2 = indx; i2 <= loopTo; i2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i2] = ColorWif.PerceptionUniformColors9x7(2, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j2 = indx; j2 <= loopTo; j2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j2] = ColorWif.PerceptionUniformColors9x7(2, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k2 = indx; k2 <= loopTo; k2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k2] = ColorWif.PerceptionUniformColors9x7(2, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l2 = indx; l2 <= loopTo; l2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l2] = ColorWif.PerceptionUniformColors9x7(2, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(2, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m2 = indx; m2 <= loopTo; m2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m2] = ColorWif.PerceptionUniformColors9x7(1, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n2 = indx; n2 <= loopTo; n2++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n2] = ColorWif.PerceptionUniformColors9x7(1, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i3 = indx; i3 <= loopTo; i3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i3] = ColorWif.PerceptionUniformColors9x7(1, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j3 = indx; j3 <= loopTo; j3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j3] = ColorWif.PerceptionUniformColors9x7(1, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k3 = indx; k3 <= loopTo; k3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k3] = ColorWif.PerceptionUniformColors9x7(1, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(1, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l3 = indx; l3 <= loopTo; l3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l3] = ColorWif.PerceptionUniformColors9x7(8, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m3 = indx; m3 <= loopTo; m3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m3] = ColorWif.PerceptionUniformColors9x7(8, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n3 = indx; n3 <= loopTo; n3++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n3] = ColorWif.PerceptionUniformColors9x7(8, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i4 = indx; i4 <= loopTo; i4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i4] = ColorWif.PerceptionUniformColors9x7(8, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/4;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j4 = indx; j4 <= loopTo; j4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j4] = ColorWif.PerceptionUniformColors9x7(8, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(8, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k4 = indx; k4 <= loopTo; k4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k4] = ColorWif.PerceptionUniformColors9x7(7, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l4 = indx; l4 <= loopTo; l4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l4] = ColorWif.PerceptionUniformColors9x7(7, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m4 = indx; m4 <= loopTo; m4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m4] = ColorWif.PerceptionUniformColors9x7(7, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n4 = indx; n4 <= loopTo; n4++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n4] = ColorWif.PerceptionUniformColors9x7(7, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i5 = indx; i5 <= loopTo; i5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i5] = ColorWif.PerceptionUniformColors9x7(7, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(7, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j5 = indx; j5 <= loopTo; j5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j5] = ColorWif.PerceptionUniformColors9x7(6, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k5 = indx; k5 <= loopTo; k5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k5] = ColorWif.PerceptionUniformColors9x7(6, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l5 = indx; l5 <= loopTo; l5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l5] = ColorWif.PerceptionUniformColors9x7(6, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m5 = indx; m5 <= loopTo; m5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m5] = ColorWif.PerceptionUniformColors9x7(6, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n5 = indx; n5 <= loopTo; n5++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n5] = ColorWif.PerceptionUniformColors9x7(6, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(6, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i6 = indx; i6 <= loopTo; i6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i6] = ColorWif.PerceptionUniformColors9x7(5, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j6 = indx; j6 <= loopTo; j6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j6] = ColorWif.PerceptionUniformColors9x7(5, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k6 = indx; k6 <= loopTo; k6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k6] = ColorWif.PerceptionUniformColors9x7(5, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l6 = indx; l6 <= loopTo; l6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l6] = ColorWif.PerceptionUniformColors9x7(5, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt/2*3;
             loopTo = Math.Min(loopTo, 4095);
-            for (var m6 = indx; m6 <= loopTo; m6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[m6] = ColorWif.PerceptionUniformColors9x7(5, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(5, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var n6 = indx; n6 <= loopTo; n6++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[n6] = ColorWif.PerceptionUniformColors9x7(0, 1).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 1).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var i7 = indx; i7 <= loopTo; i7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[i7] = ColorWif.PerceptionUniformColors9x7(0, 2).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 2).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var j7 = indx; j7 <= loopTo; j7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[j7] = ColorWif.PerceptionUniformColors9x7(0, 3).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 3).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var k7 = indx; k7 <= loopTo; k7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[k7] = ColorWif.PerceptionUniformColors9x7(0, 4).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 4).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             loopTo += delta100HuAsCt*2;
             loopTo = Math.Min(loopTo, 4095);
-            for (var l7 = indx; l7 <= loopTo; l7++)
+            for (var j = indx; j <= loopTo; j++)
             {
-                returns[l7] = ColorWif.PerceptionUniformColors9x7(0, 5).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 5).ToArgb();
             }
 
             indx = Math.Min(loopTo + 1, 4095);
             // The remainder of the table, up to 4095, always gets the top neutral entry (0,6).
             loopTo = 4095;
-            for (int m7 = indx; m7 <= loopTo; m7++)
+            for (int j = indx; j <= loopTo; j++)
             {
-                returns[m7] = ColorWif.PerceptionUniformColors9x7(0, 6).ToArgb();
+                returns[j] = ColorWif.PerceptionUniformColors9x7(0, 6).ToArgb();
             }
 
             return returns;
