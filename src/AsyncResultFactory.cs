@@ -171,12 +171,12 @@ namespace Zalvevex.WIF
             // Result files are named record.Name plus Suffix. Save writes them as record.Name plus
             // suffix, so both sides have to pass the same Suffix.
             string file = Path.Combine(VersionedFolder, record.Name + Suffix);
-            var person = NewDeserializer();
-            person.Owner = owner;
-            person.Factory = this;
-            person.Input = input;
-            person.Signature = record.Signature;
-            return person.Init(file);
+            var deserializer = NewDeserializer();
+            deserializer.Owner = owner;
+            deserializer.Factory = this;
+            deserializer.Input = input;
+            deserializer.Signature = record.Signature;
+            return deserializer.Init(file);
         }
         private AsyncResult<TResult> GetBootstrappedResult(string signature, TSource input, object owner)
         {
